@@ -5,15 +5,15 @@ internal static class KeyMaterialLoader
 {
     internal static void LoadKey()
     {
-        string key = "<TRIPLE_DES_KEY_PLACEHOLDER>";
+        string key = Environment.GetEnvironmentVariable("SERVER_TRIPLE_DES_KEY");
         TripleDesCipher.SetKey(key.Select(c => (byte)c).ToArray());
-        KeyMaterialStore.yjq(Convert.FromBase64String("<BASE64_KEY_PLACEHOLDER>"));
+        KeyMaterialStore.SetKey(Convert.FromBase64String(Environment.GetEnvironmentVariable("SERVER_AES_KEY")));
     }
 
     internal static void LoadIv()
     {
-        string iv = "<TRIPLE_DES_IV_PLACEHOLDER>";
+        string iv = Environment.GetEnvironmentVariable("SERVER_TRIPLE_DES_IV");
         TripleDesCipher.SetIv(iv.Select(c => (byte)c).ToArray());
-        KeyMaterialStore.yjr(Convert.FromBase64String("<BASE64_IV_PLACEHOLDER>"));
+        KeyMaterialStore.SetIv(Convert.FromBase64String(Environment.GetEnvironmentVariable("SERVER_AES_IV")));
     }
 }

@@ -126,6 +126,7 @@ namespace Server.Shell
                 _serviceProvider = AutofacConfiguratorFactory.Create(_appSettings, startupArguments).Configure();
 
                 _webHost = _serviceProvider.GetRequiredService<IWebHost>();
+                _startupServiceController = _serviceProvider.GetRequiredService<StartupServiceController>();
                 _webHost.Initialize<TStartup>(additionalControllerAssemblies, _fileLoggerWriter);
                 return start && _webHost.Start() ? _webHost.Url : null;
             }
@@ -141,6 +142,15 @@ namespace Server.Shell
                         minActivityDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
+        }
+
+        /// <summary>
+        /// Starts the web host that Initialize prepared without starting it.
+        /// </summary>
+        public string Start(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            return _webHost.Start() ? _webHost.Url : null;
         }
 
         public void Shutdown()

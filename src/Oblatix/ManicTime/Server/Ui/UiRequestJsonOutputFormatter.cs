@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Oblatix.ManicTime.Server.Teams;
 using Oblatix.ManicTime.Shared.Ui;
 using Microsoft.AspNetCore.Mvc.Formatters;
 

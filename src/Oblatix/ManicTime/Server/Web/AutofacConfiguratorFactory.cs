@@ -1,0 +1,55 @@
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Oblatix.ManicTime.Server.ActiveDirectory;
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Shared;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Database;
+using Oblatix.ManicTime.Shared.DocumentDb;
+using Oblatix.ManicTime.Shared.Mediator;
+using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Users;
+
+namespace Oblatix.ManicTime.Server.Web;
+
+public static class AutofacConfiguratorFactory
+{
+    public static AutofacConfigurator Create(GlobalAppSettings appSettings, ServerStartupArguments startupArguments)
+    {
+        return new AutofacConfigurator(appSettings, startupArguments);
+    }
+}
+
+/// <summary>
+/// Builds the server's one Autofac container with every registration.
+/// </summary>
+public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArguments startupArguments)
+{
+    public IServiceProvider Configure()
+    {
+        var builder = new ContainerBuilder();
+        IContainer container = null!;
+
+        builder.Populate(new ServiceCollection().AddLogging());
+        builder.RegisterInstance(appSettings);
+        builder.RegisterInstance(startupArguments);
+        builder.Register(c => c.Resolve<GlobalAppSettings>().GetSnapshot()).As<IGlobalAppSettingsSnapshot>();
+        builder.Register(c => new WebHost(container, startupArguments, c.Resolve<StartupServiceController>())).As<IWebHost>().SingleInstance();
+        builder.RegisterType<StartupServiceController>().SingleInstance();
+        builder.RegisterType<StorageConfigurationStartupService>().As<IStartupService>().SingleInstance();
+        builder.RegisterType<DatabaseConnectionProvider>().SingleInstance();
+        builder.RegisterType<DocumentDatabase>().SingleInstance();
+        builder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
+        builder.RegisterType<FileXmlRepository>().SingleInstance();
+        builder.RegisterType<HttpContextAccessor>().As<IHttpContextAccessor>().SingleInstance();
+        builder.RegisterType<UserAccessor>().As<IUserAccessor>();
+        builder.RegisterType<AuthorizationTokenAccessor>().As<IAuthorizationTokenAccessor>();
+        builder.RegisterType<RequestTypeCache>().SingleInstance();
+        builder.RegisterType<Mediator>();
+        builder.RegisterAssemblyTypes(MainAssembly.Current).AsClosedTypesOf(typeof(IRequestHandler<,>));
+        builder.RegisterActiveDirectory();
+
+        container = builder.Build();
+        return new AutofacServiceProvider(container);
+    }
+}

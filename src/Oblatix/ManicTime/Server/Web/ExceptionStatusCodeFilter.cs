@@ -1,0 +1,25 @@
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+
+namespace Oblatix.ManicTime.Server.Web;
+
+/// <summary>
+/// Answers the exceptions that stand for a refused request with their HTTP status and message.
+/// </summary>
+public class ExceptionStatusCodeFilter : IExceptionFilter
+{
+    public void OnException(ExceptionContext context)
+    {
+        int? statusCode = context.Exception switch
+        {
+            UnauthorizedAccessException => StatusCodes.Status403Forbidden,
+            _ => null
+        };
+
+        if (statusCode != null)
+        {
+            context.Result = new ObjectResult(context.Exception.Message) { StatusCode = statusCode };
+            context.ExceptionHandled = true;
+        }
+    }
+}

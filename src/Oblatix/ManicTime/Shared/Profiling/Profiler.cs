@@ -1,0 +1,25 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
+
+namespace Oblatix.ManicTime.Shared.Profiling;
+
+/// <summary>
+/// Measures named tasks: each one is timed from NewTask until it is disposed, and the times are
+/// summed by name.
+/// </summary>
+public static class Profiler
+{
+    internal static readonly ConcurrentDictionary<string, (int Count, TimeSpan Total)> Tasks = new();
+
+    public static IDisposable NewTask(string name) => new ProfilerTask(name);
+
+    private class ProfilerTask(string name) : IDisposable
+    {
+        private readonly Stopwatch _stopwatch = Stopwatch.StartNew();
+
+        public void Dispose()
+        {
+            Tasks.AddOrUpdate(name, (1, _stopwatch.Elapsed), (_, t) => (t.Count + 1, t.Total + _stopwatch.Elapsed));
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.Users;
+
+public interface IUserDatabase
+{
+    Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken);
+}

@@ -1,0 +1,17 @@
+using Dapper;
+using Oblatix.ManicTime.Shared.Database;
+
+namespace Oblatix.ManicTime.Shared.Users;
+
+/// <summary>
+/// Reads and writes the [User] table.
+/// </summary>
+public class UserDatabase(DatabaseConnectionProvider connectionProvider) : IUserDatabase
+{
+    public async Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken)
+    {
+        await using var connection = await connectionProvider.GetOpenConnectionAsync(cancellationToken).ConfigureAwait(false);
+        var users = await connection.QueryAsync<ServerUser>("SELECT * FROM [User] WHERE Deleted = 0 ORDER BY UserId").ConfigureAwait(false);
+        return users.ToArray();
+    }
+}

@@ -1,0 +1,51 @@
+using System.Net;
+using System.Text;
+using Autofac;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.Extensions.DependencyInjection;
+using Oblatix.ManicTime.Server;
+using Oblatix.ManicTime.Server.Web;
+using Oblatix.ManicTime.Shared.AppSettings;
+
+namespace Server.Tests;
+
+public class ServerStartTests
+{
+    [Fact]
+    public async Task StartedServerAnswersUnknownUiRequestWithNotFoundAndStops()
+    {
+        var server = new TestServer();
+        using (var client = server.Client())
+        {
+            var response = await client.PostAsync("ui-api/requests/NoSuchRequest", new StringContent("{}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+        }
+
+        server.Dispose();
+        using var afterStop = server.Client();
+        await Assert.ThrowsAsync<HttpRequestException>(() => afterStop.GetAsync("ui-api/requests/NoSuchRequest"));
+    }
+
+    [Fact]
+    public void DataProtectionKeysAreStoredEncryptedAndReadByANewContainer()
+    {
+        var dataDir = Path.Combine(Path.GetTempPath(), "server-tests", Guid.NewGuid().ToString("N"));
+        var protectedPayload = CreateProtector(dataDir).Protect("payload");
+
+        var keyFile = Assert.Single(Directory.GetFiles(Path.Combine(dataDir, "data-protection")));
+        Assert.DoesNotContain("<key", File.ReadAllText(keyFile));
+        Assert.Equal("key", KeyMaterialStore.Decrypt(File.ReadAllBytes(keyFile)).Name.LocalName);
+
+        Assert.Equal("payload", CreateProtector(dataDir).Unprotect(protectedPayload));
+    }
+
+    private static IDataProtector CreateProtector(string dataDir)
+    {
+        TestServer.UseTestKeyMaterial();
+        var container = (IContainer)((Autofac.Extensions.DependencyInjection.AutofacServiceProvider)AutofacConfiguratorFactory
+            .Create(new GlobalAppSettings(dataDir), new ServerStartupArguments { DataDir = dataDir }).Configure()).LifetimeScope;
+        var services = new ServiceCollection();
+        services.AddAutofacKeyRepository(container);
+        return services.BuildServiceProvider().GetRequiredService<IDataProtectionProvider>().CreateProtector("test");
+    }
+}
