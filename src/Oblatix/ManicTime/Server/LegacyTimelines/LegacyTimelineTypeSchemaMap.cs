@@ -50,9 +50,9 @@ public static class LegacyTimelineTypeSchemaMap
             return baseSchema?.CreateInherited(typeName, new Version(1, 0, 0, 0));
         }
 
-        // A known type given with a generic type must match its schema's base type name, otherwise
+        // A known type given with a generic type must match the generic type of its base schema, otherwise
         // the pair is rejected.
-        if (genericTypeName != null && genericTypeName != schema.Type.BaseType!.Name)
+        if (genericTypeName != null && genericTypeName != _genericTimelineTypeByBaseSchemaName.GetValueOrDefault(schema.Type.BaseType!.Name))
             return null;
 
         return schema;

@@ -1,13 +1,17 @@
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using Oblatix.ManicTime.Server.ActiveDirectory;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Server.ServerTagging;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Database;
 using Oblatix.ManicTime.Shared.DocumentDb;
 using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.StartupServices;
+using Oblatix.ManicTime.Shared.Timelines;
+using Oblatix.ManicTime.Shared.Timelines.Locking;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Web;
@@ -47,6 +51,11 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
         builder.RegisterType<RequestTypeCache>().SingleInstance();
         builder.RegisterType<Mediator>();
         builder.RegisterAssemblyTypes(MainAssembly.Current).AsClosedTypesOf(typeof(IRequestHandler<,>));
+        builder.RegisterType<TimelineService>().AsSelf().As<ITimelineService>().As<IDocumentDatabase>().SingleInstance();
+        builder.RegisterType<TimelineLockService>().SingleInstance();
+        builder.RegisterType<ServerTagTimelineService>().SingleInstance();
+        builder.RegisterType<TagImportService>().SingleInstance();
+        builder.RegisterModule<MyTimelinesModule>();
         builder.RegisterActiveDirectory();
 
         container = builder.Build();

@@ -13,6 +13,8 @@ public class ExceptionStatusCodeFilter : IExceptionFilter
         int? statusCode = context.Exception switch
         {
             UnauthorizedAccessException => StatusCodes.Status403Forbidden,
+            Shared.Timelines.NotFoundException => StatusCodes.Status404NotFound,
+            Shared.OperationValidationException => StatusCodes.Status400BadRequest,
             _ => null
         };
 
