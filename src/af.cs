@@ -1,0 +1,4 @@
+/// <summary>
+/// A pair of values.
+/// </summary>
+internal record af<T1, T2>(T1 Char, T2 Value);
