@@ -12,9 +12,9 @@ internal class LicenseSettingsWriter(GlobalAppSettings globalAppSettings, IClien
     {
         // Only commercial keys are checked against known licence details; any other kind is saved
         // without that check.
-        if (license.Kind == LicenseKind.Commercial)
+        if (license.Kind == LicenseKeyKind.User)
         {
-            var details = clientSettingsService.GetLicenseDetails(license.Prefix, license.Suffix);
+            var details = clientSettingsService.CheckLicenseAndReturnDataOrNull(license.Prefix, license.Suffix);
             if (details == null)
                 throw new InvalidOperationException("The license key is not valid.");
         }
@@ -30,7 +30,7 @@ internal class LicenseSettingsWriter(GlobalAppSettings globalAppSettings, IClien
         // kept by building on the existing settings.
         updater.SetClientSettings(settings with {
             Global = new DynamicSettings(settings.Global)
-                .Update(nameof(Oblatix.ManicTime.Shared.AppSettings.ClientSettings.Licensing), licenceSettings).Serialize()
+                .Update(nameof(ClientSettingsDto.Licensing), licenceSettings).Serialize()
         });
         await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
     }

@@ -20,7 +20,7 @@ internal class LicenseStatusService(GlobalAppSettings globalAppSettings, IClient
             return CurrentUser.NoneKeySelected;
         }
 
-        var licenseDetails = clientSettingsService.GetLicenseInfo(clientLicense.Prefix, clientLicense.Suffix);
+        var licenseDetails = clientSettingsService.CheckLicenseAndReturnDataOrNull(clientLicense.Prefix, clientLicense.Suffix);
         if (licenseDetails is null) {
             return null;
         }

@@ -47,6 +47,8 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
         builder.RegisterType<RequestTypeCache>().SingleInstance();
         builder.RegisterType<Mediator>();
         builder.RegisterAssemblyTypes(MainAssembly.Current).AsClosedTypesOf(typeof(IRequestHandler<,>));
+        builder.RegisterModule<ServicesModule>();
+        builder.RegisterType<ClientSettingsService>().As<IClientSettingsService>().SingleInstance();
         builder.RegisterActiveDirectory();
 
         container = builder.Build();

@@ -30,6 +30,11 @@ public class GlobalAppSettings
         return new Snapshot(Read(scope, reload));
     }
 
+    /// <summary>
+    /// The global scope, whatever scope is given.
+    /// </summary>
+    public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope(SettingsScope? scope, bool reload) => GetSnapshot(null, reload);
+
     public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken)
     {
         return Task.FromResult<IGlobalAppSettingsUpdater>(new Updater(this, null));

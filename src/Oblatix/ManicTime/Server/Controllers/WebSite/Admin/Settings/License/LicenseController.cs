@@ -43,7 +43,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.License
             var license = _licenseReader.GetStatus();
             if (license == null) return null;
             // A trial returns only its type and seat count; name, key and expiry stay null.
-            if (license.Key.Kind == LicenseKeyKind.Trial)
+            if (license.Key.Kind == LicenseKeyKind.None)
             {
                 return new LicenseViewModel
                 {

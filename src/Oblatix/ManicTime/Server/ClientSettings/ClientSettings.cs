@@ -1,0 +1,17 @@
+using Newtonsoft.Json;
+using Oblatix.ManicTime.Server.ClientSettings.Dto;
+using Oblatix.ManicTime.Shared.Json;
+
+namespace Oblatix.ManicTime.Server.ClientSettings;
+
+/// <summary>
+/// The client settings, stored under the settings key "clientSettings". Global is the JSON of the
+/// global ClientSettingsDto.
+/// </summary>
+public record ClientSettings(string? Version, bool Locked, string? Global)
+{
+    public ClientSettingsDto? DeserializeGlobal()
+    {
+        return Global == null ? null : JsonConvert.DeserializeObject<ClientSettingsDto>(Global, JsonSettings.Default);
+    }
+}
