@@ -56,6 +56,8 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
         builder.RegisterType<ServerTagTimelineService>().SingleInstance();
         builder.RegisterType<TagImportService>().SingleInstance();
         builder.RegisterModule<MyTimelinesModule>();
+        builder.RegisterModule<ServicesModule>();
+        builder.RegisterType<ClientSettingsService>().As<IClientSettingsService>().SingleInstance();
         builder.RegisterActiveDirectory();
 
         container = builder.Build();

@@ -15,6 +15,7 @@ public class ExceptionStatusCodeFilter : IExceptionFilter
             UnauthorizedAccessException => StatusCodes.Status403Forbidden,
             Shared.Timelines.NotFoundException => StatusCodes.Status404NotFound,
             Shared.OperationValidationException => StatusCodes.Status400BadRequest,
+            InvalidOperationException => StatusCodes.Status400BadRequest,
             _ => null
         };
 
