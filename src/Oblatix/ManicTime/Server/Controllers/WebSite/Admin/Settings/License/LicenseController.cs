@@ -75,7 +75,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.License
                 // the check. Null inputs are passed on as null.
                 var license = _licenseDataProvider.CheckLicenseAndReturnDataOrNull(licenseName?.Trim(), licenseKey?.Trim());
                 return license == null ? LicenseCheckResult.InvalidLicenseKey :
-                    license.IsEnabled ? LicenseCheckResult.Expired :
+                    !license.IsEnabled ? LicenseCheckResult.Expired :
                     new LicenseCheckResult(null, license.ExpiryDate?.ToDateTime(TimeOnly.MinValue), license.SeatCount);
             }
             catch (Infralution.SHA1EncryptionNotSupportedException)
