@@ -4,7 +4,8 @@ CREATE TABLE IF NOT EXISTS [User] (
     UserKey TEXT NOT NULL,
     Username TEXT,
     DisplayName TEXT,
-    Deleted INTEGER NOT NULL DEFAULT 0
+    Deleted INTEGER NOT NULL DEFAULT 0,
+    LockSecret TEXT
 );
 
 CREATE TABLE IF NOT EXISTS [Setting] (

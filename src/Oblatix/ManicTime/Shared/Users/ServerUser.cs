@@ -16,4 +16,6 @@ public record ServerUser
     public string? DisplayName { get; init; }
 
     public bool Deleted { get; init; }
+
+    public string? LockSecret { get; init; }
 }

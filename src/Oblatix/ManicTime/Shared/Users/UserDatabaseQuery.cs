@@ -6,4 +6,10 @@ namespace Oblatix.ManicTime.Shared.Users;
 public record UserDatabaseQuery
 {
     public static UserDatabaseQuery All { get; } = new();
+
+    public string? UserType { get; init; }
+
+    public string? UserKey { get; init; }
+
+    public UserDatabaseQuery WithUserTypeAndKey(string userType, string userKey) => this with { UserType = userType, UserKey = userKey };
 }

@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Oblatix.ManicTime.Server.Security;
-using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Mediator;
