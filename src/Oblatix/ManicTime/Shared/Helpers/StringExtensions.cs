@@ -11,4 +11,6 @@ public static class StringExtensions
     /// "relatedActivityId" gives "RelatedActivityId".
     /// </summary>
     public static string ToPascalCase(this string value) => string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value[1..];
+
+    public static bool EqualsIgnoringCase(this string? value, string? other) => string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 }
