@@ -8,9 +8,10 @@ public interface IUserAccessor
 }
 
 /// <summary>
-/// The user that the sign-in put on the current request; null when nobody is signed in.
+/// The user of the current user context, else the user that the sign-in put on the current request;
+/// null when nobody is signed in.
 /// </summary>
 public class UserAccessor(IHttpContextAccessor httpContextAccessor) : IUserAccessor
 {
-    public ServerUser User => httpContextAccessor.HttpContext?.Items[typeof(ServerUser)] as ServerUser;
+    public ServerUser User => UserContext.Current?.User ?? httpContextAccessor.HttpContext?.Items[typeof(ServerUser)] as ServerUser;
 }

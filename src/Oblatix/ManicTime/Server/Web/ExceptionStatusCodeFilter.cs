@@ -13,6 +13,7 @@ public class ExceptionStatusCodeFilter : IExceptionFilter
         int? statusCode = context.Exception switch
         {
             UnauthorizedAccessException => StatusCodes.Status403Forbidden,
+            Shared.ArgumentValidationException => StatusCodes.Status400BadRequest,
             _ => null
         };
 

@@ -1,3 +1,5 @@
+using Oblatix.ManicTime.Server.Security;
+
 namespace Oblatix.ManicTime.Shared.AppSettings;
 
 /// <summary>
@@ -23,11 +25,26 @@ public class GlobalAppSettings
     }
 
     /// <summary>
-    /// A null scope reads the global scope. With reload, the stored files are read again.
+    /// A null scope reads the current user context's scope, or the global scope when no user context
+    /// is current. With reload, the stored files are read again.
     /// </summary>
     public IGlobalAppSettingsSnapshot GetSnapshot(SettingsScope? scope = null, bool reload = false)
     {
-        return new Snapshot(Read(scope, reload));
+        return new Snapshot(Read(scope ?? UserContext.Current?.Scope, reload));
+    }
+
+    /// <summary>
+    /// An updater of the current user context's scope, or of the global scope when no user context
+    /// is current.
+    /// </summary>
+    public Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(CancellationToken cancellationToken)
+    {
+        return Task.FromResult<IGlobalAppSettingsUpdater>(new Updater(this, UserContext.Current?.Scope));
+    }
+
+    public Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(SettingsScope scope, CancellationToken cancellationToken)
+    {
+        return Task.FromResult<IGlobalAppSettingsUpdater>(new Updater(this, scope));
     }
 
     public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken)

@@ -2,7 +2,6 @@ using Oblatix.ManicTime.Server.Mailing.Settings;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Http.Endpoint;
 using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using System.Linq;

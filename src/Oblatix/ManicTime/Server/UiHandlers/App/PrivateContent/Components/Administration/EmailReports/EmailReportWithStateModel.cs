@@ -1,6 +1,5 @@
 using Oblatix.ManicTime.Server.Mailing;
 using Oblatix.ManicTime.Server.Mailing.EmailReport;
-using Oblatix.ManicTime.Server.Mailing.Repository;
 using System;
 
 namespace Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Components.Administration.EmailReports

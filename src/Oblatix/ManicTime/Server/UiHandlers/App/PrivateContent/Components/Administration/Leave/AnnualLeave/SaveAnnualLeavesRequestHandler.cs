@@ -1,6 +1,5 @@
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AnnualLeaveDays;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
-using Oblatix.ManicTime.Server.Utilities.BusinessDate;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.Mediator;
 using Oblatix.ManicTime.Shared.Ui;

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.AppSettings;
+
+public static class SettingsScopes
+{
+    public static SettingsScope User(int userId) => new("User", userId.ToString());
+}
