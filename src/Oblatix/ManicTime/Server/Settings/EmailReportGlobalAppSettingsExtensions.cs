@@ -60,7 +60,7 @@ public static class EmailReportGlobalAppSettingsExtensions
                     continue;
                 }
                 anythingDeleted = true;
-                logger.LogInformation("Deleting email report '{EmailReport}' because it is not associated with any team or user", report);
+                logger.LogInformation("Deleting email report '{EmailReport}' because it is not associated with any team or user", report.Id);
             }
         }
     }

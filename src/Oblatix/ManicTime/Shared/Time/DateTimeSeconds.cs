@@ -16,10 +16,16 @@ public readonly record struct DateTimeSeconds(long UnixSeconds)
     /// </summary>
     public static implicit operator DateTime(DateTimeSeconds value) => DateTime.UnixEpoch.AddSeconds(value.UnixSeconds);
 
-    private class DateTimeSecondsJsonConverter : JsonConverter<DateTimeSeconds>
+    /// <summary>
+    /// Also reads a JSON null for a DateTimeSeconds? value.
+    /// </summary>
+    private class DateTimeSecondsJsonConverter : JsonConverter
     {
-        public override void WriteJson(JsonWriter writer, DateTimeSeconds value, JsonSerializer serializer) => writer.WriteValue(value.UnixSeconds);
+        public override bool CanConvert(Type objectType) => objectType == typeof(DateTimeSeconds);
 
-        public override DateTimeSeconds ReadJson(JsonReader reader, Type objectType, DateTimeSeconds existingValue, bool hasExistingValue, JsonSerializer serializer) => new(Convert.ToInt64(reader.Value));
+        public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer) => writer.WriteValue(((DateTimeSeconds)value!).UnixSeconds);
+
+        public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer) =>
+            reader.Value == null ? null : new DateTimeSeconds(Convert.ToInt64(reader.Value));
     }
 }
