@@ -16,6 +16,7 @@ public class ExceptionStatusCodeFilter : IExceptionFilter
             Shared.Timelines.NotFoundException => StatusCodes.Status404NotFound,
             Shared.OperationValidationException => StatusCodes.Status400BadRequest,
             InvalidOperationException => StatusCodes.Status400BadRequest,
+            Shared.ArgumentValidationException => StatusCodes.Status400BadRequest,
             _ => null
         };
 
