@@ -1,3 +1,6 @@
 namespace Oblatix.ManicTime.Shared.Teams;
 
-public record Team(int Id, string Name);
+public record Team(int Id, string Name)
+{
+    public TeamMember[] Members { get; init; } = [];
+}

@@ -16,4 +16,6 @@ public class UserDatabase(DatabaseConnectionProvider connectionProvider) : IUser
             new { query.UserType, query.UserKey }).ConfigureAwait(false);
         return users.ToArray();
     }
+
+    public Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken) => GetAsync(UserDatabaseQuery.All, cancellationToken);
 }
