@@ -9,6 +9,10 @@ namespace Oblatix.ManicTime.Shared.Time;
 [JsonConverter(typeof(DateTimeSecondsJsonConverter))]
 public readonly record struct DateTimeSeconds(long UnixSeconds)
 {
+    public static bool operator <(DateTimeSeconds left, DateTimeSeconds right) => left.UnixSeconds < right.UnixSeconds;
+
+    public static bool operator >(DateTimeSeconds left, DateTimeSeconds right) => left.UnixSeconds > right.UnixSeconds;
+
     public static explicit operator DateTimeSeconds(DateTime dateTime) => new(new DateTimeOffset(dateTime.ToUniversalTime()).ToUnixTimeSeconds());
 
     /// <summary>
