@@ -214,7 +214,7 @@ public class ReportsEmailSender
                     settings:     emailReport,
                     reportPeriod: reportPeriod);
 
-                result.AddRange(messageWithReport);
+                result.Add(messageWithReport);
             }
         }
 

@@ -5,6 +5,7 @@ using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.ServerTagging;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.ManicTime.Server.Mailing;
 using Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Controls.UserPickerDropdown;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
@@ -67,6 +68,7 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
         builder.RegisterType<TeamDatabase>().AsSelf().As<IDocumentDatabase>().SingleInstance();
         builder.RegisterType<AnnualLeaveDatabase>().AsSelf().As<IDocumentDatabase>().SingleInstance();
         builder.RegisterType<UserPickerUsersAndTeamsProvider>();
+        builder.RegisterReportsEmail();
         builder.RegisterActiveDirectory();
 
         container = builder.Build();

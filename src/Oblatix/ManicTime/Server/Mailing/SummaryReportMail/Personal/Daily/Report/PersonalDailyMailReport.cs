@@ -178,7 +178,7 @@ public class PersonalDailyMailReport
 
             string fromString, toString;
 
-            if (_snapshot.GetDisplayHourFormat() == DisplayHourFormat.H24)
+            if (_snapshot.GetDisplayHourFormat() == DisplayHourFormat.Hour24)
             {
                 fromString = new TimeOnly(from, 0, 0).ToString("HH:mm");
                 // Wraps so a peak at hour 23 reads as 23:00 to 00:00 instead of throwing on hour

@@ -1,0 +1,9 @@
+namespace Oblatix.ManicTime.Server.Mailing;
+
+public enum MailReportPeriod
+{
+    Daily,
+    Weekly,
+    Monthly,
+    Annual
+}

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.PersonalReports;
+
+public record PersonalProductivityAndCategoriesReportComparisonRange(int ProductivityPct, string? MostProductive);

@@ -1,0 +1,3 @@
+namespace Oblatix.ManicTime.Server.Reporting.ReportQueries.Work.TeamReports;
+
+public record TeamDashboardProductivityAndCategoriesPeriodicalComparison(TeamPeriodSummary CurrentPeriod, TeamPeriodSummary PreviousPeriod);

@@ -1,0 +1,5 @@
+using Oblatix.ManicTime.Shared.Time;
+
+namespace Oblatix.ManicTime.Server.Workplaces;
+
+public record WorkplaceActiveTime(TimeSpanSeconds ActiveTime);

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.ProductivityAndCategories;
+
+public enum ProductivityType
+{
+    Productive
+}

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Shared.TranslationServices;
+
+public interface ITranslation
+{
+    string Translate(string key);
+}
