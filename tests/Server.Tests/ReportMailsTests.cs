@@ -13,6 +13,7 @@ using Oblatix.ManicTime.Server.Mailing.SummaryReportMail.Team.Range;
 using Oblatix.ManicTime.Server.Timesheets.EmailReports;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.DocumentDb;
+using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Time;
 using Oblatix.ManicTime.Shared.Timelines;
@@ -31,48 +32,44 @@ public class ReportMailsTests
     [Fact]
     public async Task ScheduledRunMailsTheDueRulesAndRecordsTheSendButNotAFailedOne()
     {
-        var dataDir = Path.Combine(Path.GetTempPath(), "server-tests", Guid.NewGuid().ToString("N"));
         var smtpPort = FreePort();
-        using (var setup = new TestServer(dataDir))
-        {
-            await setup.AddUserAsync("admin");
-            var ann = await setup.AddUserAsync("ann", "User");
-            await setup.Container.Resolve<DocumentDatabase>().UpdateAsync(new Team(3, "Sales") { Members = [new(ann.UserId)] }, CancellationToken.None);
-            var lastWeek = Today.WeekStart(DayOfWeek.Monday).AddDays(-5);
-            await StoreActivitiesAsync(setup, ann.UserId, (Today.AddDays(-1), 9, 1, true), (Today.AddDays(-1), 10, 1, false), (lastWeek, 8, 1, true), (lastWeek, 9, 1, false));
-            await ConfigureAsync(setup, smtpPort,
-                Rule("team", teamId: 3, daily: true, recipients: ["boss@example.com", "hr@example.com"]),
-                Rule("ann", userId: ann.UserId, weekly: true, recipients: ["ann@example.com"]));
+        using var server = new TestServer();
+        await server.AddUserAsync("admin");
+        var ann = await server.AddUserAsync("ann", "User");
+        await server.Container.Resolve<DocumentDatabase>().UpdateAsync(new Team(3, "Sales") { Members = [new(ann.UserId)] }, CancellationToken.None);
+        var lastWeek = Today.WeekStart(DayOfWeek.Monday).AddDays(-5);
+        await StoreActivitiesAsync(server, ann.UserId, (Today.AddDays(-1), 9, 1, true), (Today.AddDays(-1), 10, 1, false), (lastWeek, 8, 1, true), (lastWeek, 9, 1, false));
+        await ConfigureAsync(server, smtpPort,
+            Rule("team", teamId: 3, daily: true, recipients: ["boss@example.com", "hr@example.com"]),
+            Rule("ann", userId: ann.UserId, weekly: true, recipients: ["ann@example.com"]));
+        var sender = server.Container.Resolve<ReportsEmailSender>();
+        Assert.Contains(server.Container.Resolve<IEnumerable<IStartupService>>(), service => service is ReportsEmailStartupService);
 
-            // Nothing listens on the SMTP port yet: the send fails and no state is recorded.
-            await setup.Container.Resolve<ReportsEmailSender>().SendMailsAsync((DateTimeSeconds)DateTime.UtcNow, CancellationToken.None);
-            Assert.Empty(States(setup));
-        }
+        // Nothing listens on the SMTP port yet: the send fails and no state is recorded.
+        await sender.SendMailsAsync((DateTimeSeconds)DateTime.UtcNow, CancellationToken.None);
+        Assert.Empty(States(server));
 
         using var smtp = new LoopbackSmtp(smtpPort);
-        using var server = new TestServer(dataDir);
-        try
-        {
-            var mails = new[] { await smtp.NextAsync(), await smtp.NextAsync(), await smtp.NextAsync() }.OrderBy(mail => mail.To.ToString()).ToArray();
+        await sender.SendMailsAsync((DateTimeSeconds)DateTime.UtcNow, CancellationToken.None);
+        var mails = new[] { await smtp.NextAsync(), await smtp.NextAsync(), await smtp.NextAsync() }.OrderBy(mail => mail.To.ToString()).ToArray();
 
-            Assert.Equal(["ann@example.com", "boss@example.com", "hr@example.com"], mails.Select(mail => mail.To.ToString()));
-            Assert.Equal(["Weekly report: ann", "Daily report: Sales", "Daily report: Sales"], mails.Select(mail => mail.Subject));
-            Assert.Contains("2h 0m", mails[1].HtmlBody);
-            Assert.Contains("50%", mails[1].HtmlBody);
-            Assert.Contains("50%", mails[0].HtmlBody);
-            Assert.Contains("cid:logo.png", mails[0].HtmlBody);
-            Assert.Equal(3, mails[0].BodyParts.Count(part => part.ContentId != null));
+        Assert.Equal(["ann@example.com", "boss@example.com", "hr@example.com"], mails.Select(mail => mail.To.ToString()));
+        Assert.Equal(["Weekly report: ann", "Daily report: Sales", "Daily report: Sales"], mails.Select(mail => mail.Subject));
+        Assert.Contains("2h 0m", mails[1].HtmlBody);
+        Assert.Contains("50%", mails[1].HtmlBody);
+        Assert.Contains("50%", mails[0].HtmlBody);
+        Assert.Contains("cid:logo.png", mails[0].HtmlBody);
+        Assert.Equal(3, mails[0].BodyParts.Count(part => part.ContentId != null));
 
-            var states = await WaitForAsync(() => States(server).Where(state => state.DailyLastSentUtcTime != null || state.WeeklyLastSentUtcTime != null).ToArray(), 2);
-            var midnight = new DateTimeOffset(Today.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero).ToUnixTimeSeconds();
-            Assert.Equal(midnight, states.Single(state => state.Id == "team").DailyLastScheduledUtcTime!.Value.UnixSeconds);
-            Assert.Equal(midnight - (Today.DayNumber - Today.WeekStart(DayOfWeek.Monday).DayNumber) * 86400L, states.Single(state => state.Id == "ann").WeeklyLastScheduledUtcTime!.Value.UnixSeconds);
-        }
-        finally
-        {
-            server.Dispose();
-            Directory.Delete(dataDir, true);
-        }
+        var midnight = new DateTimeOffset(Today.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero).ToUnixTimeSeconds();
+        var states = States(server);
+        Assert.Equal(midnight, states.Single(state => state.Id == "team").DailyLastScheduledUtcTime!.Value.UnixSeconds);
+        Assert.Equal(midnight - (Today.DayNumber - Today.WeekStart(DayOfWeek.Monday).DayNumber) * 86400L, states.Single(state => state.Id == "ann").WeeklyLastScheduledUtcTime!.Value.UnixSeconds);
+        Assert.All(states, state => Assert.NotNull(state.DailyLastSentUtcTime ?? state.WeeklyLastSentUtcTime));
+
+        // Sent occurrences are not due again.
+        await sender.SendMailsAsync((DateTimeSeconds)DateTime.UtcNow, CancellationToken.None);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => smtp.NextAsync(TimeSpan.FromSeconds(1)));
     }
 
     [Fact]
@@ -201,16 +198,6 @@ public class ReportMailsTests
             }).ToList()
         }, CancellationToken.None);
 
-    private static async Task<T[]> WaitForAsync<T>(Func<T[]> read, int count)
-    {
-        for (var i = 0; i < 100 && read().Length < count; i++)
-        {
-            await Task.Delay(100);
-        }
-
-        return read();
-    }
-
     private static StringContent JsonContent(string json) => new(json, System.Text.Encoding.UTF8, "application/json");
 
     private static int FreePort()
@@ -236,9 +223,9 @@ public class ReportMailsTests
             _ = new SmtpServer.SmtpServer(options, services).StartAsync(_stop.Token);
         }
 
-        public async Task<MimeMessage> NextAsync()
+        public async Task<MimeMessage> NextAsync(TimeSpan? wait = null)
         {
-            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            using var timeout = new CancellationTokenSource(wait ?? TimeSpan.FromSeconds(30));
             return await _messages.Reader.ReadAsync(timeout.Token);
         }
 

@@ -5,7 +5,7 @@ using Oblatix.ManicTime.Shared.Time;
 namespace Oblatix.ManicTime.Server.Mailing;
 
 /// <summary>
-/// Sends the due report mails at start and then once a minute, each run at one fixed time.
+/// Sends the due report mails once a minute, each run at one fixed time.
 /// </summary>
 public class ReportsEmailStartupService(ReportsEmailSender reportsEmailSender) : IStartupService
 {
@@ -28,7 +28,7 @@ public class ReportsEmailStartupService(ReportsEmailSender reportsEmailSender) :
 
     private async Task RunAsync()
     {
-        do
+        while (await _timer.WaitForNextTickAsync().ConfigureAwait(false))
         {
             try
             {
@@ -42,6 +42,5 @@ public class ReportsEmailStartupService(ReportsEmailSender reportsEmailSender) :
                 }
             }
         }
-        while (await _timer.WaitForNextTickAsync().ConfigureAwait(false));
     }
 }

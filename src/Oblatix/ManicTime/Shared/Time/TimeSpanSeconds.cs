@@ -9,8 +9,6 @@ public readonly record struct TimeSpanSeconds(long Seconds)
 {
     public static TimeSpanSeconds Zero { get; } = new(0);
 
-    public double TotalHours => Seconds / 3600.0;
-
     public TimeSpanSeconds Add(TimeSpanSeconds other) => new(Seconds + other.Seconds);
 
     public static TimeSpanSeconds operator +(TimeSpanSeconds left, TimeSpanSeconds right) => left.Add(right);

@@ -1,6 +1,6 @@
 namespace Oblatix.ManicTime.Server;
 
-public static class ObjectExtensions
+public static class NullCheckExtensions
 {
     /// <summary>
     /// Throws InvalidOperationException when the value is null.
