@@ -5,6 +5,11 @@ namespace Oblatix.ManicTime.Server.Security;
 /// </summary>
 public class AuthorizationToken(IReadOnlySet<Operation> operations)
 {
+    /// <summary>
+    /// No operations: for work that runs in a user's context on the server's own behalf.
+    /// </summary>
+    public static AuthorizationToken NotSet { get; } = new(new HashSet<Operation>());
+
     public bool IsAuthorized(Operation operation) => operations.Contains(operation);
 
     /// <summary>

@@ -17,6 +17,6 @@ public partial class UserService : IUserService
 		using var _ = Profiler.Task(nameof(UserService) + ".UpdateNamesFromActiveDirectory");
 
 		foreach (var user in users)
-			await UpdateNameFromActiveDirectoryAsync(user, cancellationToken).ConfigureAwait(false);
+			await UpdateNameFromActiveDirectory(user, cancellationToken).ConfigureAwait(false);
 	}
 }

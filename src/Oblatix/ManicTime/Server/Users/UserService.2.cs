@@ -5,136 +5,26 @@ using System.Runtime.Versioning;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
-using Oblatix.ManicTime.Server.Configuration;
-using Oblatix.ManicTime.Server.Email;
-using Oblatix.ManicTime.Server.Extensions;
+using Dapper;
 using Oblatix.ManicTime.Server.Properties;
 using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.Settings;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Users
 {
+    using Settings = Properties.Settings;
+
     public partial class UserService : IUserService
     {
-        public async Task<ServerUser> ForgetPasswordAsync(ManicTimeUser manicTimeUser,
-            CancellationToken cancellationToken)
-        {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
-
-            const string query = @"
-    SELECT UserId, Username, UserType, Disabled, WindowsUsername, DisplayName, CreatedTime, Deleted, PasswordResetTime, MailError,
-        CONVERT(bit, IIF(Password IS NOT NULL, 1, 0)) AS HasPassword
-    FROM [User]
-    WHERE Username = @Username 
-        AND Deleted = 0 
-        AND UserType = 'Manictime'
-    ORDER BY UserId
-    ";
-
-            // The reset window is stamped before reading so the returned user already carries the
-            // new PasswordResetTime. The update matches the same Username, Deleted and UserType
-            // filter as the select, so the stamped row is the one read back.
-            await db.ExecuteAsync(
-                "UPDATE [User] SET PasswordResetTime = DATEADD(hh, @ResetHours, GETUTCDATE()) WHERE Username = @Username AND Deleted = 0 AND UserType = 'Manictime'",
-                new { manicTimeUser.Username, ResetHours = Settings.Default.ResetPasswordValidTimeInHours });
-
-            // QuerySingleAsync throws when no active Manictime user has this name, or when several
-            // do. In those cases the reset time may already have been written by the update above.
-            ServerUser serverUser = await db.QuerySingleAsync<ServerUser>(query, new { manicTimeUser.Username });
-            
-            return serverUser;
-        }
-
-        public async Task<ServerUser> ResetPasswordAsync(ManicTimeUser manicTimeUser, CancellationToken cancellationToken)
-        {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
-
-            const string query = @"
-    SELECT UserId, Username, UserType, Disabled, WindowsUsername, DisplayName, CreatedTime, Deleted, PasswordResetTime, MailError,
-        CONVERT(bit, IIF(Password IS NOT NULL, 1, 0)) AS HasPassword
-    FROM [User]
-    WHERE Username = @Username AND Deleted = 0 AND UserType = 'Manictime' AND PasswordResetTime > GETUTCDATE()
-    ORDER BY UserId
-    ";
-
-            // Returns null when there is no matching user or the reset window has passed. The
-            // comparison is strict, so a reset expiring exactly now is rejected.
-            ServerUser? serverUser = await db.QuerySingleOrDefaultAsync<ServerUser>(query, new { manicTimeUser.Username });
-            return serverUser;
-        }
-
-        public async Task<ServerUser?> ResetPasswordHardAsync(ManicTimeUser manicTimeUser,
-            CancellationToken cancellationToken)
-        {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
-
-            const string resetQuery = @"
-    SELECT UserId, Username, UserType, Disabled, WindowsUsername, DisplayName, CreatedTime, Deleted, PasswordResetTime, MailError,
-        CONVERT(bit, IIF(Password IS NOT NULL, 1, 0)) AS HasPassword
-    FROM [User]
-    WHERE Username = @Username 
-        AND Deleted = 0 
-        AND UserType = 'Manictime'
-    ORDER BY UserId";
-
-            // Unlike ResetPasswordAsync, this ignores PasswordResetTime, so the user is found
-            // whether or not a reset was requested or has expired.
-            ServerUser? serverUser = await db.QuerySingleOrDefaultAsync<ServerUser>(resetQuery, new { manicTimeUser.Username });
-            return serverUser;
-        }
-
-        public async Task ChangeUserEmailAsync(int userId, string? email, CancellationToken cancellationToken)
-        {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
-
-            // Upsert of the per-user EmailAddress setting: the update is tried first, and the
-            // insert runs only when no row was changed. The two statements are not wrapped in a
-            // transaction here.
-            string query = @"
-UPDATE [Setting] SET SerializedValue = @email WHERE Setting = 'EmailAddress' AND UserId = @userId
-IF @@ROWCOUNT = 0
-	INSERT INTO [Setting] (Setting, UserId, SerializedValue) VALUES ('EmailAddress', @userId, @email)
-";
-            await db.ExecuteAsync(query, new { userId, email });
-            // A new address clears any recorded mail error by storing an empty string, not null.
-            await SetMailErrorAsync(userId, "", cancellationToken);
-            await RemoveAllExpiredPasswordResetsAsync(cancellationToken);
-        }
-
-        public async Task RemoveAllExpiredPasswordResetsAsync(CancellationToken cancellationToken)
-        {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
-
-            string query = @"
-UPDATE [User] SET PasswordResetTime = null WHERE PasswordResetTime IS NOT NULL AND PasswordResetTime < GETUTCDATE()
-";
-            await db.ExecuteAsync(query);
-        }
-
-        public async Task SetMailErrorAsync(int userId, string mailError, CancellationToken cancellationToken)
-        {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
-
-            await db.ExecuteAsync($@"
-UPDATE [User] SET MailError = @mailError WHERE UserId = @userId
-",
-                new
-                {
-                    userId,
-                    mailError
-                });
-        }
-
         [SupportedOSPlatform("windows")]
         private async Task UpdateNameFromActiveDirectoryAsync(ServerUser user, CancellationToken cancellationToken)
         {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
+            using DbConnection db = await connectionProvider.GetOpenConnectionAsync(cancellationToken);
         }
 
         private async Task RemoveAllUserReferencesAsync(ServerUser user, CancellationToken cancellationToken)
         {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
+            using DbConnection db = await connectionProvider.GetOpenConnectionAsync(cancellationToken);
 
             // The subquery limits the delete to ids that still exist in [User]. If the user row is
             // already gone, nothing is deleted.
@@ -162,21 +52,6 @@ DELETE FROM [Setting] WHERE UserId IN (
             string? password = null, string? token = null, string? cookieSecret = null, string? lockSecret = null,
             string? passwordResetSecret = null) =>
             new ManicTimeUser(username, displayName, password, token, cookieSecret, lockSecret, passwordResetSecret);
-
-        public async Task<ServerUser> DeactivateAsync(ServerUser serverUser, CancellationToken cancellationToken)
-        {
-            using DbConnection db = await dataContext.OpenDatabaseAsync(cancellationToken);
-
-            // The Active Directory refresh applies only to Windows users and only when group sync
-            // is enabled.
-            if (windowsOptions.Value.UseActiveDirectoryGroups && serverUser.UserType == UserType.Windows)
-                await UpdateNameFromActiveDirectoryAsync(serverUser, cancellationToken);
-
-            // The user is read back from the database instead of the passed object, so the caller
-            // gets the current stored values.
-            return (await db.QuerySingleAsync<ServerUser>(@"SELECT * FROM [User] WHERE UserId = @UserId",
-                new { serverUser.UserId }));
-        }
 
         public async Task<bool> IsUserCountBelowLicenseLimitAsync(CancellationToken cancellationToken = default)
         {

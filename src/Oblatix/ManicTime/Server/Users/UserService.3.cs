@@ -1,46 +1,15 @@
-using Oblatix.ManicTime.DependencyInjection;
-using Oblatix.ManicTime.Server.AdUsers;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
-using Oblatix.ManicTime.Server.LeaveOfAbsence.Vacations;
 using Oblatix.ManicTime.Server.Settings;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Licensing;
-using Oblatix.ManicTime.Shared.ManicTimeServer;
-using Oblatix.ManicTime.Shared.ProductivityAndCategories;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Teams;
-using Oblatix.ManicTime.Shared.TimeSummaries;
 using Oblatix.ManicTime.Shared.Timelines;
 using Oblatix.ManicTime.Shared.Users;
-using Oblatix.ManicTime.Shared.Users.AllowedOperations;
-using Oblatix.ManicTime.Shared.Users.Localization;
-using Oblatix.ManicTime.Shared.Users.Resetting;
 using Microsoft.Extensions.Logging;
 
 namespace Oblatix.ManicTime.Server.Users;
 
 public partial class UserService : IUserService {
-  public async Task<bool> CanUserAccessServerOperationAsync(
-    int currentUserId,
-    ServerUserOperation serverUserOperation,
-    ServerUser user,
-    CancellationToken cancellationToken
-  ) {
-    var authenticationType = _globalAppSettings.GetSnapshot().AuthenticationType();
-
-    var isUserCountBelowLicenseLimit = await this.IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
-
-    var operationBuilder = new UsersAllowedOperationsBuilder(
-      new UserAllowedOperationsBuilder(
-        authenticationType,
-        currentUserId,
-        isUserCountBelowLicenseLimit
-      )
-    );
-
-    return operationBuilder.GetAllowedOperations(user).Contains(serverUserOperation);
-  }
-
   public async Task<ServerUser> CreateUserAsync(
     IUserSource manicTimeUser,
     CancellationToken cancellationToken
@@ -103,7 +72,7 @@ public partial class UserService : IUserService {
 
     user = user.Update(
       email,
-      user.Name,
+      user.DisplayName,
       email
     );
 

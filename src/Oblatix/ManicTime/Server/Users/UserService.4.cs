@@ -7,7 +7,6 @@ using Oblatix.ManicTime.Shared.Logging;
 using Oblatix.ManicTime.Shared.Multitenancy;
 using Oblatix.ManicTime.Shared.Profiling;
 using Oblatix.ManicTime.Shared.Timelines;
-using Oblatix.ManicTime.Shared.Trail;
 using Oblatix.ManicTime.Shared.Users;
 
 namespace Oblatix.ManicTime.Server.Users;
@@ -84,7 +83,7 @@ public partial class UserService : IUserService
     public async Task UpdateActiveTimeTrackingAsync(int userId, CancellationToken cancellationToken)
     {
         var allTimelines = await _timelineService.GetTimelinesAsync(cancellationToken).ConfigureAwait(false);
-        var userActiveTimelines = allTimelines.Where(_ => _.User.UserID == userId);
+        var userActiveTimelines = allTimelines.Where(_ => _.OwnerId == userId);
         foreach (var userActiveTimeline in userActiveTimelines)
         {
             await _timelineService.DeleteTimelineAsync(userActiveTimeline.TimelineKey, "DeleteUser", null, cancellationToken)

@@ -12,17 +12,6 @@ namespace Oblatix.ManicTime.Server.Users;
 
 public partial class UserService : IUserService
 {
-    public async Task<Dictionary<int, IReadOnlySet<ServerUserOperation>>> GetUsersAllowedOperationsAsync(int currentUserId, IEnumerable<ServerUser> users, CancellationToken cancellationToken)
-    {
-        var authenticationType = _globalAppSettings.GetSnapshot().AuthenticationType();
-        // Computed once for the whole batch, so every user is judged against the same licence
-        // state.
-        var isUserCountBelowLicenseLimit = await IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
-        var usersOperationBuilder = new UsersAllowedOperationsBuilder(new UserAllowedOperationsBuilder(authenticationType, currentUserId, isUserCountBelowLicenseLimit));
-        // UserId is the dictionary key, so duplicate users in the input make ToDictionary throw.
-        return users.ToDictionary(a => a.UserId, usersOperationBuilder.For);
-    }
-
     public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
     {
         using var _ = Profiler.Task(nameof(UserService) + "." + nameof(GetOrCreateUserAsync));
@@ -74,7 +63,7 @@ public partial class UserService : IUserService
         {
             // ManicTime username is allowed to change
             if (serverUser.Username != (userSource.Username ?? ""))
-                serverUser = await _userDatabase.SaveAsync(serverUser.Update(username: userSource.Username ?? "", name: serverUser.Name, serverUser.UserKey), cancellationToken).ConfigureAwait(false);
+                serverUser = await _userDatabase.SaveAsync(serverUser.Update(username: userSource.Username ?? "", name: serverUser.DisplayName, serverUser.UserKey), cancellationToken).ConfigureAwait(false);
 
             return new GetOrCreateUserResult(serverUser, true);
         }

@@ -11,9 +11,9 @@ public partial class UserService : IUserService
 {
     public async Task<bool> IsLicensedRoleAvailableAsync(LicensedUserRole role, CancellationToken cancellationToken = default)
     {
-        var license = _licenseReader.GetLicense();
+        var license = _licenseReader.GetStatus();
         var users = await _userDatabase.GetAsync(UserDatabaseQuery.All with { IncludeArchived = false }, cancellationToken).ConfigureAwait(false);
-        return users.Length < license?.Users.MaxCount;
+        return users.Length < license?.Details.SeatCount;
     }
 
     public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken = default)

@@ -1,19 +1,12 @@
-using Oblatix.ManicTime.Server.Email;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
-using Oblatix.ManicTime.Server.LeaveOfAbsence.TimelineImport;
 using Oblatix.ManicTime.Server.Notifications;
 using Oblatix.ManicTime.Server.Screenshots;
 using Oblatix.ManicTime.Server.Security;
-using Oblatix.ManicTime.Server.Server.Messages;
 using Oblatix.ManicTime.Server.Settings;
-using Oblatix.ManicTime.Server.Users.Passwords;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Shared.Dashboard;
-using Oblatix.ManicTime.Shared.Phases;
 using Oblatix.ManicTime.Shared.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Shared.Profiling;
-using Oblatix.ManicTime.Shared.Security;
 using Oblatix.ManicTime.Shared.Users;
 using Microsoft.Extensions.Logging;
 
@@ -27,7 +20,7 @@ public partial class UserService : IUserService
 		// Only the steps in this block run under the deleted user's context and settings scope.
 		using (var scope = _userContextScopeFactory.Create(new UserContext(user, AuthorizationToken.NotSet, SettingsScopes.User(user.UserId))))
 		{
-			await DeleteUserTimelinesAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+			await UpdateActiveTimeTrackingAsync(user.UserId, cancellationToken).ConfigureAwait(false);
 			await _serverRoleDatabase.RemoveUserFromAllServerRolesAsync(user.UserId, cancellationToken);
 			await _leaveService.DeleteAllForUserAsync(user.UserId, cancellationToken);
 			await _notificationService.DeleteAllForUser(user.UserId, cancellationToken);
@@ -63,7 +56,7 @@ public partial class UserService : IUserService
 			}
 		}
 
-		await DeleteCustomWorkTimeSettingsAsync(user.UserId, cancellationToken).ConfigureAwait(false);
+		await UpdateDefaultCustomWorkHours(user.UserId, cancellationToken).ConfigureAwait(false);
 
 		await _screenshotsDiagnosticsService.DeleteScreenshotsForUserAsync(user.UserId.ToString(), cancellationToken).ConfigureAwait(false);
 

@@ -33,7 +33,7 @@ public partial class UserService : IUserService
 			{
 				var newName = user.Username + "_old" + (i == 0 ? "" : i.ToString());
 
-				await _userDatabase.SaveAsync(user.Update(username: newName, displayName: user.DisplayName, userKey: user.UserKey), cancellationToken).ConfigureAwait(false);
+				await _userDatabase.SaveAsync(user.Update(username: newName, name: user.DisplayName, userKey: user.UserKey), cancellationToken).ConfigureAwait(false);
 
 				ApplicationLog.WriteInfo($"User with id {user.UserId} renamed from {user.Username} to {newName}.");
 				i++;

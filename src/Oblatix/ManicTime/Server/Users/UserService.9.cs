@@ -20,7 +20,7 @@ namespace Oblatix.ManicTime.Server.Users
             using var disposable = Profiler.Task("UserService.SetPrimaryTeamAsync");
 
             var serverUser = (await this._userDatabase.GetAsync(
-                    UserDatabaseQuery.All.WithUserId(userId),
+                    UserDatabaseQuery.All.WithUserIds(userId),
                     cancellationToken)
                 .ConfigureAwait(false))
                 .SingleOrDefault();

@@ -47,4 +47,10 @@ public class WindowsUser : IUserSource
 		var securityId = windowsIdentity.User.ToString();
 		return new WindowsUser(securityId, windowsIdentity.Name, getDisplayNameBySidAsync);
 	}
+
+	/// <summary>
+	/// The display name comes from the lookup the finder handed in; without one there is none.
+	/// </summary>
+	public async Task<UserDetails> GetUserDetailsAsync(TimeSpan timeout, CancellationToken cancellationToken) =>
+		new(_getDisplayNameBySidAsync == null ? null : await _getDisplayNameBySidAsync(UserKey, cancellationToken).WaitAsync(timeout, cancellationToken));
 }

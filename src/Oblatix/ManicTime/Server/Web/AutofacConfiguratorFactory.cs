@@ -5,7 +5,9 @@ using Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.ManicTime.Server.Security;
 using Oblatix.ManicTime.Server.ServerTagging;
 using Oblatix.ManicTime.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.ManicTime.Server.PrimaryTeams;
 using Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Controls.UserPickerDropdown;
+using Oblatix.ManicTime.Server.Users;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Database;
@@ -67,6 +69,8 @@ public class AutofacConfigurator(GlobalAppSettings appSettings, ServerStartupArg
         builder.RegisterType<TeamDatabase>().AsSelf().As<IDocumentDatabase>().SingleInstance();
         builder.RegisterType<AnnualLeaveDatabase>().AsSelf().As<IDocumentDatabase>().SingleInstance();
         builder.RegisterType<UserPickerUsersAndTeamsProvider>();
+        builder.RegisterUsers();
+        builder.RegisterPrimaryTeams();
         builder.RegisterActiveDirectory();
 
         container = builder.Build();

@@ -55,6 +55,18 @@ public class DynamicSettings
         return new DynamicSettings(root);
     }
 
+    public IEnumerable<string> RootKeys => _root.Properties().Select(property => property.Name).ToArray();
+
+    /// <summary>
+    /// Without the key; the same settings when there is no such key.
+    /// </summary>
+    public DynamicSettings Remove(string key)
+    {
+        var root = (JObject)_root.DeepClone();
+        root.SelectToken(key)?.Parent?.Remove();
+        return new DynamicSettings(root);
+    }
+
     /// <summary>
     /// Values of <paramref name="other"/> win; arrays are replaced as a whole, and an explicit null
     /// replaces the value below it.

@@ -150,6 +150,10 @@ public class GlobalAppSettings
 
         public void Set(string key, object? value) => Change(settings => settings.Update(key, value));
 
+        public IEnumerable<string> GetAllRootKeys() => _current.RootKeys;
+
+        public void Delete(string key, DeleteOptions options) => Change(settings => settings.Remove(key));
+
         public Task CommitAsync(CancellationToken cancellationToken) => owner.CommitAsync(scope, _changes, cancellationToken);
 
         public void Dispose()

@@ -7,5 +7,12 @@ public interface IGlobalAppSettingsUpdater : IGlobalAppSettingsSnapshot, IDispos
 {
     void Set(string key, object? value);
 
+    /// <summary>
+    /// The root keys of the settings as this updater reads them.
+    /// </summary>
+    IEnumerable<string> GetAllRootKeys();
+
+    void Delete(string key, DeleteOptions options);
+
     Task CommitAsync(CancellationToken cancellationToken);
 }

@@ -5,6 +5,16 @@ CREATE TABLE IF NOT EXISTS [User] (
     Username TEXT,
     DisplayName TEXT,
     Deleted INTEGER NOT NULL DEFAULT 0,
+    Password TEXT,
+    Token TEXT,
+    CookieSecret TEXT,
+    PasswordResetSecret TEXT,
+    PasswordResetDate TEXT,
+    MailError TEXT,
+    PrimaryTeamId INTEGER,
+    Archived INTEGER NOT NULL DEFAULT 0,
+    Disabled INTEGER NOT NULL DEFAULT 0,
+    AdministratedBy TEXT,
     LockSecret TEXT
 );
 

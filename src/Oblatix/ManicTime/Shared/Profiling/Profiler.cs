@@ -13,6 +13,11 @@ public static class Profiler
 
     public static IDisposable NewTask(string name) => new ProfilerTask(name);
 
+    /// <summary>
+    /// A task measured under its name, followed by the detail when one is given.
+    /// </summary>
+    public static IDisposable Task(string name, string? detail = null) => new ProfilerTask(detail == null ? name : $"{name} {detail}");
+
     private class ProfilerTask(string name) : IDisposable
     {
         private readonly Stopwatch _stopwatch = Stopwatch.StartNew();

@@ -6,4 +6,6 @@ namespace Oblatix.ManicTime.Shared.Users;
 public static class UserType
 {
     public const string Admin = "Admin";
+
+    public const string Windows = "Windows";
 }

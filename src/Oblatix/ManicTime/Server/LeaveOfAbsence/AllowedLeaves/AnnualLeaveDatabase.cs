@@ -17,5 +17,15 @@ public class AnnualLeaveDatabase(DocumentDatabase documentDatabase) : IDocumentD
         await documentDatabase.UpdateAsync(annualLeave with { Id = id }, cancellationToken).ConfigureAwait(false);
     }
 
+    public Task<IEnumerable<AnnualLeave>> GetAllAsync(CancellationToken cancellationToken) => documentDatabase.GetAsync<AnnualLeave>(DocumentQuery.All, cancellationToken);
+
+    public async Task DeleteAsync(int id, CancellationToken cancellationToken)
+    {
+        foreach (var annualLeave in (await GetAllAsync(cancellationToken).ConfigureAwait(false)).Where(a => a.Id == id))
+        {
+            await documentDatabase.DeleteAsync(annualLeave, cancellationToken).ConfigureAwait(false);
+        }
+    }
+
     void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<AnnualLeave>(annualLeave => annualLeave.Id));
 }

@@ -1,0 +1,6 @@
+namespace Oblatix.ManicTime.Server.Notifications;
+
+/// <summary>
+/// A notification for a user.
+/// </summary>
+public record Notification(int Id, int UserId);

@@ -1,0 +1,26 @@
+using Oblatix.ManicTime.Server.Security;
+using Oblatix.ManicTime.Shared.DocumentDb;
+
+namespace Oblatix.ManicTime.Server.Plugins.TagCombinationsStore;
+
+/// <summary>
+/// The tag combination lists, one document each by id.
+/// </summary>
+public class TagCombinationListDatabase(DocumentDatabase documentDatabase) : IDocumentDatabase
+{
+    /// <summary>
+    /// Deletes the lists of the current user context's tenant (those of no tenant without a user context).
+    /// </summary>
+    public async Task DeleteAllForTenantAsync(CancellationToken cancellationToken)
+    {
+        foreach (var list in await documentDatabase.GetAsync<TagCombinationList>(DocumentQuery.All, cancellationToken).ConfigureAwait(false))
+        {
+            if (list.TenantId == UserContext.Current?.User.UserId)
+            {
+                await documentDatabase.DeleteAsync(list, cancellationToken).ConfigureAwait(false);
+            }
+        }
+    }
+
+    void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<TagCombinationList>(list => list.Id));
+}
