@@ -9,7 +9,7 @@ public interface IUserDatabase
     Task<ServerUser[]> GetUsersAsync(CancellationToken cancellationToken, params int[] userIds);
 
     /// <summary>
-    /// Adds a user with UserId 0 under a new id, or replaces the stored one; gives the stored user.
+    /// Adds a user with UserId 0 under a new id, or updates the stored one (which must exist); gives the stored user.
     /// </summary>
     Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken);
 

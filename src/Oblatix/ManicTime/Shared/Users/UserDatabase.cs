@@ -30,8 +30,9 @@ public class UserDatabase(DatabaseConnectionProvider connectionProvider) : IUser
     public async Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken)
     {
         await using var connection = await connectionProvider.GetOpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-        return await connection.QuerySingleAsync<ServerUser>(
-            $"INSERT OR REPLACE INTO [User] (UserId, {string.Join(", ", Columns)}) VALUES (NULLIF(@UserId, 0), {string.Join(", ", Columns.Select(column => "@" + column))}) RETURNING *",
+        return await connection.QuerySingleAsync<ServerUser>(user.UserId == 0
+            ? $"INSERT INTO [User] ({string.Join(", ", Columns)}) VALUES ({string.Join(", ", Columns.Select(column => "@" + column))}) RETURNING *"
+            : $"UPDATE [User] SET {string.Join(", ", Columns.Select(column => $"{column} = @{column}"))} WHERE UserId = @UserId RETURNING *",
             user).ConfigureAwait(false);
     }
 
