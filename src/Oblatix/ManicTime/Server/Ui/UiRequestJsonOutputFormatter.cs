@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Oblatix.ManicTime.Server.Teams;
 using Oblatix.ManicTime.Shared.Ui;
 using Microsoft.AspNetCore.Mvc.Formatters;
 
