@@ -4,13 +4,13 @@ using Oblatix.ManicTime.Shared.Users;
 namespace Oblatix.ManicTime.Server.Security;
 
 /// <summary>
-/// Makes the context that work for a user runs in: the user's operations (an administrator holds
-/// every operation, other users none) and the user's settings scope.
+/// Makes the context that the server's own work for a user (such as the scheduled report mails) runs
+/// in: the user's settings scope, with no operations.
 /// </summary>
 public class UserContextFactory
 {
     public Task<UserContext> CreateAsync(ServerUser user, CancellationToken cancellationToken) => Task.FromResult(new UserContext(
         user,
-        new AuthorizationToken(user.UserType == UserType.Admin ? Enum.GetValues<Operation>().ToHashSet() : new HashSet<Operation>()),
+        AuthorizationToken.NotSet,
         SettingsScopes.User(user.UserId)));
 }
