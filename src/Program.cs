@@ -3,12 +3,17 @@ using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using Oblatix.ManicTime.Server;
 using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.ConsoleWriting;
 using Oblatix.ManicTime.Shared.Logging;
 using Server.Shell;
 
-// Usage: Server [--url http://127.0.0.1:8080] [--data <data folder>]
+// Usage: Server [--url http://127.0.0.1:8080] [--data <data folder>] [--json-console]
 var appTime = Stopwatch.StartNew();
 var startupArguments = ServerStartupArguments.Parse(args);
+if (startupArguments.JsonConsole)
+{
+    ConsoleWriter.Output = new JsonSerializedConsoleWriterOutput();
+}
 
 KeyMaterialLoader.LoadKey();
 KeyMaterialLoader.LoadIv();
@@ -30,7 +35,7 @@ else
     using var terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, OnStopSignal);
 
     var url = controller.Initialize<Startup>(startupArguments, [], start: true);
-    Console.WriteLine("Listening on " + url);
+    ConsoleWriter.Info("Listening on " + url);
     stopRequested.Wait();
     controller.Stop("Stop signal received");
 

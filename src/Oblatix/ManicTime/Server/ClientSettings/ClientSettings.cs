@@ -6,9 +6,9 @@ namespace Oblatix.ManicTime.Server.ClientSettings;
 
 /// <summary>
 /// The client settings, stored under the settings key "clientSettings". Global is the JSON of the
-/// global ClientSettingsDto.
+/// global ClientSettingsDto; each profile holds the JSON of a ClientSettingsDto too.
 /// </summary>
-public record ClientSettings(string? Version, bool Locked, string? Global)
+public record ClientSettings(string? Version, bool Locked, string? Global, ClientSettingsProfile[]? Profiles)
 {
     public ClientSettingsDto? DeserializeGlobal()
     {

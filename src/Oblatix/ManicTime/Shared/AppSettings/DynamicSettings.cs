@@ -55,6 +55,13 @@ public class DynamicSettings
         return new DynamicSettings(root);
     }
 
+    /// <summary>
+    /// Stores the value, or no value (the key removed, so the default shows) when it is null or
+    /// equal to the value of the key in <paramref name="defaultSettings"/>.
+    /// </summary>
+    public DynamicSettings UpdateOrNull(string key, object? value, DynamicSettings defaultSettings) =>
+        value == null || JToken.DeepEquals(JToken.FromObject(value, Serializer), defaultSettings.Get<JToken>(key)) ? Remove(key) : Update(key, value);
+
     public IEnumerable<string> RootKeys => _root.Properties().Select(property => property.Name).ToArray();
 
     /// <summary>

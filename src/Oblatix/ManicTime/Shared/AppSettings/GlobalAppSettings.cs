@@ -57,6 +57,12 @@ public class GlobalAppSettings
         return Task.FromResult<IGlobalAppSettingsUpdater>(new Updater(this, null));
     }
 
+    /// <summary>
+    /// Changes the stored global scope by a function of it and the shipped defaults, and commits.
+    /// </summary>
+    public Task UpdateGlobalScopeAsync(Func<DynamicSettings, DynamicSettings, DynamicSettings> change, CancellationToken cancellationToken) =>
+        CommitAsync(null, [settings => change(settings, _defaults)], cancellationToken);
+
     public IDisposable Subscribe(Action<IGlobalAppSettingsSnapshot> onChanged)
     {
         lock (_subscribers)

@@ -26,6 +26,16 @@ public class DocumentDatabase(DatabaseConnectionProvider connectionProvider)
     }
 
     /// <summary>
+    /// When each document of the type of that name (the name GetAsync reads it under) was last
+    /// stored, without reading the documents.
+    /// </summary>
+    public async Task<IEnumerable<DocumentMetadata>> GetMetadataAsync(string type, DocumentQuery query)
+    {
+        await using var connection = await connectionProvider.GetOpenConnectionAsync(CancellationToken.None).ConfigureAwait(false);
+        return await connection.QueryAsync<DocumentMetadata>("SELECT UpdatedUtcTime FROM Document WHERE Type = @type", new { type }).ConfigureAwait(false);
+    }
+
+    /// <summary>
     /// Inserts the document, or replaces the stored one with the same id.
     /// </summary>
     public async Task UpdateAsync<T>(T document, CancellationToken cancellationToken)

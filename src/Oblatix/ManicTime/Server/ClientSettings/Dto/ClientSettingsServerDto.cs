@@ -5,4 +5,6 @@ public class ClientSettingsServerDto
     public string? Url { get; set; }
 
     public string? Password { get; set; }
+
+    public bool? BlurScreenshots { get; set; }
 }

@@ -46,7 +46,7 @@ public class CloudWebCatApiKeyProvider : IWebCatApiKeyProvider, IDisposable
 				// Logs only when the value actually changes, not on every refresh.
 				if (_apiKey != oldApiKey)
 				{
-					_logger.LogInformation(_apiKey == "" ? "WebCat API key is not set" : "WebCat API key has been set");
+					_logger.LogInformation(string.IsNullOrEmpty(_apiKey) ? "WebCat API key is not set" : "WebCat API key has been set");
 				}
 				
 				_refreshApiKey = false;

@@ -1,0 +1,1 @@
+internal record LicenseCloudOptions(int HashType, string Hash);

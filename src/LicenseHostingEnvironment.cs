@@ -1,0 +1,1 @@
+internal record LicenseHostingEnvironment(bool IsOnPremises);
