@@ -7,16 +7,7 @@ namespace Oblatix.ManicTime.Server.LeaveOfAbsence;
 /// </summary>
 public class LeaveService(DocumentDatabase documentDatabase) : IDocumentDatabase
 {
-    public async Task DeleteAllForUserAsync(int userId, CancellationToken cancellationToken)
-    {
-        foreach (var leave in await documentDatabase.GetAsync<Leave>(DocumentQuery.All, cancellationToken).ConfigureAwait(false))
-        {
-            if (leave.UserId == userId)
-            {
-                await documentDatabase.DeleteAsync(leave, cancellationToken).ConfigureAwait(false);
-            }
-        }
-    }
+    public Task DeleteAllForUserAsync(int userId, CancellationToken cancellationToken) => documentDatabase.DeleteAllAsync<Leave>(leave => leave.UserId == userId, cancellationToken);
 
     void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<Leave>(leave => leave.Id));
 }

@@ -11,16 +11,7 @@ public class LeaveTypeDatabase(DocumentDatabase documentDatabase) : IDocumentDat
     /// <summary>
     /// Deletes the leave types of the current user context's tenant (those of no tenant without a user context).
     /// </summary>
-    public async Task DeleteAllForTenantAsync(CancellationToken cancellationToken)
-    {
-        foreach (var leaveType in await documentDatabase.GetAsync<LeaveType>(DocumentQuery.All, cancellationToken).ConfigureAwait(false))
-        {
-            if (leaveType.TenantId == UserContext.Current?.User.UserId)
-            {
-                await documentDatabase.DeleteAsync(leaveType, cancellationToken).ConfigureAwait(false);
-            }
-        }
-    }
+    public Task DeleteAllForTenantAsync(CancellationToken cancellationToken) => documentDatabase.DeleteAllAsync<LeaveType>(leaveType => leaveType.TenantId == UserContext.Current?.User.UserId, cancellationToken);
 
     void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<LeaveType>(leaveType => leaveType.Id));
 }

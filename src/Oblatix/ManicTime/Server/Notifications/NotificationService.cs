@@ -7,16 +7,7 @@ namespace Oblatix.ManicTime.Server.Notifications;
 /// </summary>
 public class NotificationService(DocumentDatabase documentDatabase) : IDocumentDatabase
 {
-    public async Task DeleteAllForUser(int userId, CancellationToken cancellationToken)
-    {
-        foreach (var notification in await documentDatabase.GetAsync<Notification>(DocumentQuery.All, cancellationToken).ConfigureAwait(false))
-        {
-            if (notification.UserId == userId)
-            {
-                await documentDatabase.DeleteAsync(notification, cancellationToken).ConfigureAwait(false);
-            }
-        }
-    }
+    public Task DeleteAllForUser(int userId, CancellationToken cancellationToken) => documentDatabase.DeleteAllAsync<Notification>(notification => notification.UserId == userId, cancellationToken);
 
     void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<Notification>(notification => notification.Id));
 }

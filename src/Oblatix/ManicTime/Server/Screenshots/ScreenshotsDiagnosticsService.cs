@@ -7,16 +7,7 @@ namespace Oblatix.ManicTime.Server.Screenshots;
 /// </summary>
 public class ScreenshotsDiagnosticsService(DocumentDatabase documentDatabase) : IDocumentDatabase
 {
-    public async Task DeleteScreenshotsForUserAsync(string userId, CancellationToken cancellationToken)
-    {
-        foreach (var screenshot in await documentDatabase.GetAsync<ScreenshotRecord>(DocumentQuery.All, cancellationToken).ConfigureAwait(false))
-        {
-            if (screenshot.UserId == userId)
-            {
-                await documentDatabase.DeleteAsync(screenshot, cancellationToken).ConfigureAwait(false);
-            }
-        }
-    }
+    public Task DeleteScreenshotsForUserAsync(string userId, CancellationToken cancellationToken) => documentDatabase.DeleteAllAsync<ScreenshotRecord>(screenshot => screenshot.UserId == userId, cancellationToken);
 
     void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<ScreenshotRecord>(screenshot => screenshot.Id));
 }

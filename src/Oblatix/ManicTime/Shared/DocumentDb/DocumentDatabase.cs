@@ -51,4 +51,15 @@ public class DocumentDatabase(DatabaseConnectionProvider connectionProvider)
         await using var connection = await connectionProvider.GetOpenConnectionAsync(cancellationToken).ConfigureAwait(false);
         await connection.ExecuteAsync("DELETE FROM Document WHERE Type = @Type AND Id = @Id", new { Type = typeof(T).Name, Id = _configurations[typeof(T)].GetId(document!) }).ConfigureAwait(false);
     }
+
+    /// <summary>
+    /// Deletes every document of T that matches.
+    /// </summary>
+    public async Task DeleteAllAsync<T>(Func<T, bool> match, CancellationToken cancellationToken)
+    {
+        foreach (var document in (await GetAsync<T>(DocumentQuery.All, cancellationToken).ConfigureAwait(false)).Where(match))
+        {
+            await DeleteAsync(document, cancellationToken).ConfigureAwait(false);
+        }
+    }
 }

@@ -19,13 +19,7 @@ public class AnnualLeaveDatabase(DocumentDatabase documentDatabase) : IDocumentD
 
     public Task<IEnumerable<AnnualLeave>> GetAllAsync(CancellationToken cancellationToken) => documentDatabase.GetAsync<AnnualLeave>(DocumentQuery.All, cancellationToken);
 
-    public async Task DeleteAsync(int id, CancellationToken cancellationToken)
-    {
-        foreach (var annualLeave in (await GetAllAsync(cancellationToken).ConfigureAwait(false)).Where(a => a.Id == id))
-        {
-            await documentDatabase.DeleteAsync(annualLeave, cancellationToken).ConfigureAwait(false);
-        }
-    }
+    public Task DeleteAsync(int id, CancellationToken cancellationToken) => documentDatabase.DeleteAllAsync<AnnualLeave>(annualLeave => annualLeave.Id == id, cancellationToken);
 
     void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<AnnualLeave>(annualLeave => annualLeave.Id));
 }

@@ -11,16 +11,7 @@ public class TagCombinationListDatabase(DocumentDatabase documentDatabase) : IDo
     /// <summary>
     /// Deletes the lists of the current user context's tenant (those of no tenant without a user context).
     /// </summary>
-    public async Task DeleteAllForTenantAsync(CancellationToken cancellationToken)
-    {
-        foreach (var list in await documentDatabase.GetAsync<TagCombinationList>(DocumentQuery.All, cancellationToken).ConfigureAwait(false))
-        {
-            if (list.TenantId == UserContext.Current?.User.UserId)
-            {
-                await documentDatabase.DeleteAsync(list, cancellationToken).ConfigureAwait(false);
-            }
-        }
-    }
+    public Task DeleteAllForTenantAsync(CancellationToken cancellationToken) => documentDatabase.DeleteAllAsync<TagCombinationList>(list => list.TenantId == UserContext.Current?.User.UserId, cancellationToken);
 
     void IDocumentDatabase.Configure() => documentDatabase.Configure(DocumentConfiguration.Create<TagCombinationList>(list => list.Id));
 }
