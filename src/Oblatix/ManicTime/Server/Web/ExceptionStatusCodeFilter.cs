@@ -17,6 +17,7 @@ public class ExceptionStatusCodeFilter : IExceptionFilter
             Shared.OperationValidationException => StatusCodes.Status400BadRequest,
             InvalidOperationException => StatusCodes.Status400BadRequest,
             Shared.ArgumentValidationException => StatusCodes.Status400BadRequest,
+            System.Text.Json.JsonException => StatusCodes.Status400BadRequest,
             _ => null
         };
 
