@@ -12,13 +12,16 @@ namespace Server.Tests;
 public class ServerStartTests
 {
     [Fact]
-    public async Task StartedServerAnswersUnknownUiRequestWithNotFoundAndStops()
+    public async Task StartedServerRefusesUiRequestsItCannotTakeAndStops()
     {
         var server = new TestServer();
         using (var client = server.Client())
         {
             var response = await client.PostAsync("ui-api/requests/NoSuchRequest", new StringContent("{}", Encoding.UTF8, "application/json"));
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+
+            var notFitting = await client.PostAsync("ui-api/requests/GetMailReportRequest", new StringContent("{\"mailReportId\": 5}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.BadRequest, notFitting.StatusCode);
         }
 
         server.Dispose();
