@@ -26,7 +26,8 @@ internal class Startup(IContainer container, Assembly[] additionalControllerAsse
         services.AddAuthorization(options => options.DefaultPolicy =
             new AuthorizationPolicyBuilder(ManicTimeAuthenticationModule.SchemeName).RequireAuthenticatedUser().Build());
         services.AddAutofacKeyRepository(container);
-        services.AddApplicationInsightsTelemetry();
+        // Adaptive sampling stays off: the sampling is the one that ConfigureAppInsights sets up.
+        services.AddApplicationInsightsTelemetry(options => options.EnableAdaptiveSampling = false);
         services.AddOptions<AppInsightsSamplingSettings>().BindConfiguration("AppInsightsSampling");
     }
 
