@@ -50,7 +50,7 @@ public class GlobalAppSettings
     /// <summary>
     /// The global scope, whatever scope is given.
     /// </summary>
-    public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope(SettingsScope? scope, bool reload) => GetSnapshot(null, reload);
+    public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope(SettingsScope? scope, bool reload) => new Snapshot(Read(null, reload));
 
     public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken)
     {
