@@ -7,8 +7,4 @@ namespace Oblatix.ManicTime.Server;
 internal interface IClientSettingsService
 {
     LicenseDetails? CheckLicenseAndReturnDataOrNull(string? licenseName, string? licenseKey);
-
-    LicenseDetails? GetLicenseDetails(string prefix, string suffix) => CheckLicenseAndReturnDataOrNull(prefix, suffix);
-
-    LicenseDetails? GetLicenseInfo(string prefix, string suffix) => CheckLicenseAndReturnDataOrNull(prefix, suffix);
 }
