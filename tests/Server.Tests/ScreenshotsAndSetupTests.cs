@@ -48,6 +48,8 @@ public class ScreenshotsAndSetupTests : IDisposable
         Assert.Equal(HttpStatusCode.Forbidden, (await alice.GetAsync("ui-api/screenshotsSettings")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await alice.PostAsync("ui-api/screenshotsSettings?screenshotsEnabled=true", null)).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await alice.GetAsync("ui-api/setup")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await alice.PostAsync("ui-api/setup", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await alice.GetAsync("ui-api/setup/checkUser?clientUsername=alice&updateClientPassword=false")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await alice.PostAsync("ui-api/requests/ResetDeploymentFileSettingsToDefaultsRequest", Json("{}"))).StatusCode);
     }
 

@@ -56,6 +56,8 @@ public class SetupController : Controller
 	[HttpGet("checkUser")]
 	public async Task<object> CheckUser(string clientUsername, string clientPassword, bool updateClientPassword, CancellationToken cancellationToken)
 	{
+		_authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
+
 		try
 		{
 			if (string.IsNullOrEmpty(clientUsername))
@@ -121,6 +123,8 @@ public class SetupController : Controller
 	[HttpPost("")]
 	public object Post(CancellationToken cancellationToken)
 	{
+		_authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
+
 		Response.ContentType = MediaTypes.ApplicationJson;
 		Response.Headers.Append("Content-Disposition", "attachment; filename=ManicTimeTrackerSettings.json");
 
