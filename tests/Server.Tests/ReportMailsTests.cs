@@ -86,6 +86,16 @@ public class ReportMailsTests
         Assert.True(response.StatusCode == HttpStatusCode.OK, await response.Content.ReadAsStringAsync());
         Assert.Equal(["Weekly report: admin", "Daily report: admin"], [(await smtp.NextAsync()).Subject, (await smtp.NextAsync()).Subject]);
         Assert.All(States(server), state => Assert.Null(state.DailyLastSentUtcTime));
+
+        // With SSL enabled, a server that offers no STARTTLS gets nothing sent in plain text.
+        using (var updater = await server.AppSettings.GetUpdaterForGlobalScopeAsync(CancellationToken.None))
+        {
+            updater.Set("email.sslEnabled", true);
+            await updater.CommitAsync(CancellationToken.None);
+        }
+        response = await server.Client("admin").PostAsync("ui-api/requests/SendMailReportRequest", JsonContent("{\"mailReportId\":\"mine\"}"));
+        Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => smtp.NextAsync(TimeSpan.FromSeconds(1)));
     }
 
     [Fact]

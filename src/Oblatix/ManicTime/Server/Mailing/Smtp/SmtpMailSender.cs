@@ -31,9 +31,9 @@ public class SmtpMailSender : IMailSender
         var emailHostName = emailSettings.EmailHostName.MustNotBeNull();
         // Port defaults to 587 when none is configured.
         var emailPort = emailSettings.EmailPort ?? 587;
-        // Auto lets MailKit choose TLS by port or STARTTLS; disabled SSL forces a plain
-        // connection.
-        var secureSocketOption = emailSettings.EmailSslEnabled ? SecureSocketOptions.Auto : SecureSocketOptions.None;
+        // Enabled SSL means TLS on connect on port 465 and a required STARTTLS on any other port;
+        // disabled SSL forces a plain connection.
+        var secureSocketOption = emailSettings.EmailSslEnabled ? (emailPort == 465 ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls) : SecureSocketOptions.None;
 
         try
         {
