@@ -5,14 +5,21 @@ using System.Net.Sockets;
 using System.Threading.Channels;
 using Autofac;
 using MimeKit;
+using Oblatix.ManicTime.Server.Controllers.WebSite.Personal.Dashboard;
 using Oblatix.ManicTime.Server.Mailing;
 using Oblatix.ManicTime.Server.Mailing.Settings;
 using Oblatix.ManicTime.Server.Mailing.Smtp;
 using Oblatix.ManicTime.Server.Mailing.SummaryReportMail.Personal.Daily;
+using Oblatix.ManicTime.Server.Mailing.SummaryReportMail.Personal.Daily.Report;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.Reports;
+using Oblatix.ManicTime.Server.ProductivityAndCategories.Settings;
 using Oblatix.ManicTime.Server.Mailing.SummaryReportMail.Team.Range;
 using Oblatix.ManicTime.Server.Timesheets.EmailReports;
+using Oblatix.ManicTime.Server.TranslationServices;
+using Oblatix.ManicTime.Server.Workplaces;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.DocumentDb;
+using Oblatix.ManicTime.Shared.ProductivityAndCategories;
 using Oblatix.ManicTime.Shared.StartupServices;
 using Oblatix.ManicTime.Shared.Teams;
 using Oblatix.ManicTime.Shared.Time;
@@ -96,6 +103,22 @@ public class ReportMailsTests
         response = await server.Client("admin").PostAsync("ui-api/requests/SendMailReportRequest", JsonContent("{\"mailReportId\":\"mine\"}"));
         Assert.NotEqual(HttpStatusCode.OK, response.StatusCode);
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => smtp.NextAsync(TimeSpan.FromSeconds(1)));
+    }
+
+    [Fact]
+    public async Task DailyComparisonHasNoPeakHourWithoutProductiveTimeAndNoRemoteShareWithoutActiveTime()
+    {
+        using var server = new TestServer();
+        var day = new DayWorkSummary(Today, TimeSpanSeconds.Zero, TimeSpanSeconds.Zero, TimeSpanSeconds.Zero, null, TimeSpanSeconds.Zero, TimeSpanSeconds.Zero);
+        var otherType = (ProductivityType)1;
+        var report = new PersonalDailyMailReport(Today, null, [day], server.AppSettings.GetSnapshot(), server.Container.Resolve<Translation>(), [], [], [],
+            [new UserHourGroupTime<ProductivityType>(Today, 10, otherType, 3600)], [new ProductivityTypeName(ProductivityType.Productive, "Productive")],
+            [new DayWorkplaceSummary(Today, new WorkplaceActiveTime(TimeSpanSeconds.Zero), null)]);
+
+        var today = report.GetComparisonData().Today!;
+
+        Assert.Null(today.MostProductiveBetween);
+        Assert.Null(today.RemotePercentage);
     }
 
     [Fact]

@@ -148,9 +148,9 @@ public class PersonalDailyMailReport
         TimeOnlyMinutes? endTime = dayInterval?.End;
 
         var productivityData = _productivityTimes.Where(time => time.Date == date).ToArray();
-        var sumProductivity = productivityData.Sum(time => (int)time.TotalTime);
+        var sumProductivity = productivityData.Where(time => time.GroupId == ProductivityType.Productive).Sum(time => (int)time.TotalTime);
         string? mostProductiveBetween;
-        // With no productivity time recorded for the date there is no peak hour to report, so the
+        // With no productive time recorded for the date there is no peak hour to report, so the
         // phrase is left null.
         if (sumProductivity == 0)
         {
@@ -158,8 +158,6 @@ public class PersonalDailyMailReport
         }
         else
         {
-            // MaxBy returns null when no productive row exists for the date, even though other
-            // types have time.
             var productiveProductivity = productivityData.Where(time => time.GroupId == ProductivityType.Productive).MaxBy(time => time.TotalTime);
 
             // The name is matched against the chart series below, so it has to match the name
@@ -201,10 +199,9 @@ public class PersonalDailyMailReport
         TimeSpanSeconds? dayOffice = dayWorkplaceSummary?.Office?.ActiveTime ?? TimeSpanSeconds.Zero;
 
         // Remote share of active time, rounded. Example: 3600 s remote and 10800 s office give
-        // 3600*100/14400 = 25. It is null when no remote entry exists, while a missing office
-        // entry counts as zero so a fully remote day gives 100. A zero remote and zero office
-        // total would divide by zero.
-        int? dayRemotePercent = dayRemote == null ? null :
+        // 3600*100/14400 = 25. It is null when no remote entry exists or the remote and office
+        // total is zero, while a missing office entry counts as zero so a fully remote day gives 100.
+        int? dayRemotePercent = dayRemote == null || (dayOffice + dayRemote)!.Value.Seconds == 0 ? null :
             Convert.ToInt32((decimal)dayRemote.Value.Seconds * 100 / (dayOffice + dayRemote)!.Value.Seconds);
 
         // Days without a recorded interval report midnight for both arrival and leaving.
