@@ -8,7 +8,7 @@ namespace Oblatix.ManicTime.Server.UiHandlers.App.PrivateContent.Components.Admi
 /// Carries the fields for saving a report. TeamId and UserId are nullable, and StartTime is sent as
 /// a string.
 /// </summary>
-[UiRequest(UiRequestAccess.AvailableInDemo)]
+[UiRequest(UiRequestAccess.Authenticated)]
 public record SaveEmailReportRequest(
     string MailReportId,
     int? TeamId,
