@@ -62,7 +62,7 @@ public class WindowsUserFinder : IWindowsUserFinder
 					}
 				}
 			}
-			catch (Exception e)
+			catch (Exception e) when (e is not OperationCanceledException)
 			{
 				ApplicationLog.WriteError(e);
 			}

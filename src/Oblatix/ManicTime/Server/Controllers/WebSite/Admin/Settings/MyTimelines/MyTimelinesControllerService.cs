@@ -41,7 +41,7 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimeline
             // Throws before any lookup when the caller lacks EditTimelines.
             _authorizationTokenAccessor.Token.AssertAuthorized(Operation.EditTimelines);
 
-            var sourceTimeline = await _timelineService.GetTimelineAsync(sourceTimelineKey, CancellationToken.None).ConfigureAwait(false);
+            var sourceTimeline = await _timelineService.GetTimelineAsync(sourceTimelineKey, cancellationToken).ConfigureAwait(false);
             if (sourceTimeline == null) throw new NotFoundException($"Timeline {sourceTimelineKey} not found!");
             Timeline serverTagTimeline;
 
