@@ -8,8 +8,8 @@ internal static class HexDecoder
 	{
 		// Keys are uppercase only; DecodeHexChar uppercases its input, so lowercase a-f also map.
 		HexValues = "0123456789ABCDEF"
-			.Select((char a, int c) => new af<char, byte>(a, (byte)c))
-			.ToDictionary((af<char, byte> pair) => pair.Char, (af<char, byte> pair) => pair.Value);
+			.Select((char a, int c) => new Pair<char, byte>(a, (byte)c))
+			.ToDictionary((Pair<char, byte> pair) => pair.Char, (Pair<char, byte> pair) => pair.Value);
 	}
 
 	public static byte[] DecodeHexString(string str)

@@ -121,15 +121,15 @@ public class ScreenshotsAndSetupTests : IDisposable
         TestServer.UseTestKeyMaterial();
         var file = new DeploymentFileDto { Server = new ClientSettingsServerDto { Url = "http://host", Password = "secret" } };
 
-        cbi.yea(file, true);
+        DeploymentFilePassword.Protect(file, true);
         Assert.NotEqual("secret", file.Server.Password);
         Assert.Equal("http://host", file.Server.Url);
-        cbi.yea(file, false);
+        DeploymentFilePassword.Protect(file, false);
         Assert.Equal("secret", file.Server.Password);
 
-        cbi.yea(null, true);
+        DeploymentFilePassword.Protect(null, true);
         var noPassword = new DeploymentFileDto { Server = new ClientSettingsServerDto() };
-        cbi.yea(noPassword, false);
+        DeploymentFilePassword.Protect(noPassword, false);
         Assert.Null(noPassword.Server.Password);
     }
 

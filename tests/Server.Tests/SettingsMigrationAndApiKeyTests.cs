@@ -73,7 +73,7 @@ public class SettingsMigrationAndApiKeyTests
                 Assert.Equal(("127.0.0.1", 2525, true, "smtp-secret"), (email.EmailHostName, email.EmailPort, email.EmailAuthEnabled, TripleDesCipher.Decrypt(email.EmailPassword)));
                 Assert.Equal("\"Reports\" <reports@example.com>", snapshot.GetFromMailAddress()!.ToString());
                 var deployment = snapshot.GetDeploymentContent();
-                cbi.yea(deployment, false);
+                DeploymentFilePassword.Protect(deployment, false);
                 Assert.Equal(("https://time.example.com/", "client-secret"), (deployment!.Server!.Url, deployment.Server.Password));
                 var everyone = Assert.Single(snapshot.GetClientSettings().Profiles!);
                 Assert.True(JsonConvert.DeserializeObject<ClientSettingsDto>(everyone.Settings, JsonSettings.Default)!.Server!.BlurScreenshots);

@@ -5,7 +5,7 @@ namespace Oblatix.ManicTime.Shared.AppSettings;
 public static partial class GlobalAppSettingsExtensions
 {
     /// <summary>
-    /// The client deployment file; its server password is stored protected (see cbi.yea).
+    /// The client deployment file; its server password is stored protected (see DeploymentFilePassword.Protect).
     /// </summary>
     public static DeploymentFileDto? GetDeploymentContent(this IGlobalAppSettingsSnapshot snapshot) => snapshot.Get<DeploymentFileDto>("deployment.file");
 

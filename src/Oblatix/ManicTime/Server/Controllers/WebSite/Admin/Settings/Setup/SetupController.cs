@@ -47,7 +47,7 @@ public class SetupController : Controller
 		_authorizationTokenAccessor.Token.AssertAuthorized(Operation.CreateSetup);
 
 		var currentSettings = _globalAppSettings.GetSnapshot().GetDeploymentContent();
-		cbi.yea(currentSettings, true);
+		DeploymentFilePassword.Protect(currentSettings, true);
 		return currentSettings;
 	}
 
@@ -87,7 +87,7 @@ public class SetupController : Controller
 			if (!updateClientPassword)
 			{
 				var deploymentContent = _globalAppSettings.GetSnapshot().GetDeploymentContent();
-				cbi.yea(deploymentContent, false);
+				DeploymentFilePassword.Protect(deploymentContent, false);
 				clientPassword = deploymentContent?.Server?.Password;
 			}
 

@@ -4,9 +4,9 @@ using Oblatix.ManicTime.Server.ClientSettings.Dto;
 /// Protects (true) or unprotects (false) the server password of a deployment file in place with
 /// TripleDesCipher. The stored deployment file holds the password protected.
 /// </summary>
-internal static class cbi
+internal static class DeploymentFilePassword
 {
-    internal static void yea(DeploymentFileDto? deploymentFile, bool protect)
+    internal static void Protect(DeploymentFileDto? deploymentFile, bool protect)
     {
         var server = deploymentFile?.Server;
         if (server?.Password != null)

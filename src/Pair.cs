@@ -1,4 +1,4 @@
 /// <summary>
 /// A pair of values.
 /// </summary>
-internal record af<T1, T2>(T1 Char, T2 Value);
+internal record Pair<T1, T2>(T1 Char, T2 Value);
