@@ -21,14 +21,14 @@ public partial class UserService : IUserService {
       throw new ArgumentException("CreateUser arguments are invalid or missing.");
     }
 
-    var encryptedPassword = TripleDesCipher.Encrypt(validManicTimeUser.LockSecret);
+    var encryptedLockSecret = TripleDesCipher.Encrypt(validManicTimeUser.LockSecret);
 
     var newServerUser = ServerUser.CreateNew(
       "ManicTime",
       validManicTimeUser.UserKey,
       validManicTimeUser.Username,
       validManicTimeUser.DisplayName,
-      password: encryptedPassword
+      lockSecret: encryptedLockSecret
     );
 
     var isUserCountBelowLicenseLimit = await this.IsUserCountBelowLicenseLimitAsync(cancellationToken).ConfigureAwait(false);
@@ -65,7 +65,7 @@ public partial class UserService : IUserService {
     ).ConfigureAwait(false);
 
     ServerUser? user = users.SingleOrDefault();
-    if (user == (ServerUser?)null)
+    if (user == null)
       throw new NotFoundException($"User with id {userId} could not be found.");
     if (user.UserType != "ManicTime")
       throw new UserNotFoundException();

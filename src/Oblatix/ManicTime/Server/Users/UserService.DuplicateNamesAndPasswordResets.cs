@@ -66,10 +66,10 @@ public partial class UserService : IUserService
 		}
 
 		var hashedPassword = _passwordHasher.HashPassword(manicTimeUser.Password);
-		var tokenHash = TripleDesCipher.Encrypt(manicTimeUser.Token);
-		var secretHash = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
+		var encryptedToken = TripleDesCipher.Encrypt(manicTimeUser.Token);
+		var encryptedCookieSecret = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
 
-		var userToSave = user.ResetPassword(hashedPassword, tokenHash, secretHash);
+		var userToSave = user.ResetPassword(hashedPassword, encryptedToken, encryptedCookieSecret);
 
 		var updated = await _userDatabase
 			.SaveAsync(userToSave, cancellationToken)
@@ -102,10 +102,10 @@ public partial class UserService : IUserService
 		}
 
 		var hashedPassword = _passwordHasher.HashPassword(manicTimeUser.Password);
-		var tokenHash = TripleDesCipher.Encrypt(manicTimeUser.Token);
-		var secretHash = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
+		var encryptedToken = TripleDesCipher.Encrypt(manicTimeUser.Token);
+		var encryptedCookieSecret = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
 
-		var userToSave = user.ResetPasswordHard(hashedPassword, tokenHash, secretHash);
+		var userToSave = user.ResetPasswordHard(hashedPassword, encryptedToken, encryptedCookieSecret);
 
 		var updated = await _userDatabase
 			.SaveAsync(userToSave, cancellationToken)

@@ -14,7 +14,7 @@ namespace Oblatix.ManicTime.Server.Users
     {
         public async Task<ServerUser> SetPrimaryTeamAsync(
             int userId,
-            System.Nullable<int> primaryTeamId,
+            int? primaryTeamId,
             CancellationToken cancellationToken)
         {
             using var disposable = Profiler.Task("UserService.SetPrimaryTeamAsync");
@@ -30,9 +30,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             ServerUser updatedUser = serverUser.SetPrimaryTeamId(primaryTeamId);
 
-            var saveAsync = _userDatabase.SaveAsync(updatedUser, cancellationToken).ConfigureAwait(false);
-
-            return await saveAsync;
+            return await _userDatabase.SaveAsync(updatedUser, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<ServerUser> UnlockUserAsync(
@@ -53,13 +51,11 @@ namespace Oblatix.ManicTime.Server.Users
                                    || !LockSecretMatches(TripleDesCipher.Decrypt(lockedUser.LockSecret), manicTimeUser.LockSecret))
                 return null;
             string hashedPassword = this._passwordHasher.HashPassword(manicTimeUser.Password);
-            string tokenSecret = TripleDesCipher.Encrypt(manicTimeUser.Token);
-            string key = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
-            ServerUser unlockedUser = lockedUser.Unlock(hashedPassword, tokenSecret, key);
+            string encryptedToken = TripleDesCipher.Encrypt(manicTimeUser.Token);
+            string encryptedCookieSecret = TripleDesCipher.Encrypt(manicTimeUser.CookieSecret);
+            ServerUser unlockedUser = lockedUser.Unlock(hashedPassword, encryptedToken, encryptedCookieSecret);
 
-            var saveAsync = _userDatabase.SaveAsync(unlockedUser, cancellationToken).ConfigureAwait(false);
-
-            return await saveAsync;
+            return await _userDatabase.SaveAsync(unlockedUser, cancellationToken).ConfigureAwait(false);
         }
 
         private static bool LockSecretMatches(string expected, string actual)
@@ -78,12 +74,10 @@ namespace Oblatix.ManicTime.Server.Users
         {
             using var disposable = Profiler.Task("UserService.SetMailErrorAsync");
 
-            var array = (await _userDatabase.GetAsync(
-                    UserDatabaseQuery.All.WithUserIds(new[] {userId}),
+            var serverUser = (await _userDatabase.GetAsync(
+                    UserDatabaseQuery.All.WithUserIds(userId),
                     cancellationToken)
-                .ConfigureAwait(false));
-
-            var serverUser = array
+                .ConfigureAwait(false))
                 .SingleOrDefault();
 
             if (serverUser == null)
@@ -95,9 +89,7 @@ namespace Oblatix.ManicTime.Server.Users
 
             ServerUser user = serverUser.SetMailError(mailError);
 
-            var saveAsync = this._userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
-
-            await saveAsync;
+            await this._userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task UpdateNameFromActiveDirectory(
@@ -106,11 +98,11 @@ namespace Oblatix.ManicTime.Server.Users
         {
             using var disposable = Profiler.Task("UserService.UpdateNameFromActiveDirectory");
 
-            WindowsUser windowsUser = (this._globalAppSettings.GetSnapshot().AuthenticationType() == "Windows")
-                ? (this._windowsUserFinder.FindBySecurityId(user.UserKey))
+            WindowsUser windowsUser = this._globalAppSettings.GetSnapshot().AuthenticationType() == "Windows"
+                ? this._windowsUserFinder.FindBySecurityId(user.UserKey)
                 : null;
 
-            if (!(windowsUser != null))
+            if (windowsUser == null)
                 return;
             var userDetails = await windowsUser.GetUserDetailsAsync(TimeSpan.FromSeconds(30.0), cancellationToken);
 
@@ -120,9 +112,7 @@ namespace Oblatix.ManicTime.Server.Users
                 && user.Username == windowsUser.Username)
                 return;
 
-            var saveAsync = _userDatabase.SaveAsync(user.Update(windowsUser.Username, name ?? user.DisplayName, user.UserKey), cancellationToken).ConfigureAwait(false);
-
-            await saveAsync;
+            await _userDatabase.SaveAsync(user.Update(windowsUser.Username, name ?? user.DisplayName, user.UserKey), cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -23,7 +23,7 @@ public class WindowsUserFinder : IWindowsUserFinder
 		var account = new NTAccount(username.Contains('\\') || username.Contains('@') ? username : SharedWindowsHelper.GetMachineNetBiosDomain() + "\\" + username);
 		try
 		{
-			var securityIdentifier = (SecurityIdentifier) account.Translate(typeof(SecurityIdentifier));
+			var securityIdentifier = account.Translate(typeof(SecurityIdentifier));
 			return FindByIdentityReference(securityIdentifier);
 		}
 		catch (SystemException)
@@ -36,8 +36,7 @@ public class WindowsUserFinder : IWindowsUserFinder
 	public WindowsUser? FindBySecurityId(string securityIdentifier)
 	{
 		// A malformed SID string throws here rather than returning null.
-		var securityIdentifier2 = new SecurityIdentifier(securityIdentifier);
-		return FindByIdentityReference(securityIdentifier2);
+		return FindByIdentityReference(new SecurityIdentifier(securityIdentifier));
 	}
 
 	[SupportedOSPlatform("windows")]
@@ -50,8 +49,7 @@ public class WindowsUserFinder : IWindowsUserFinder
 			{
 				// The local machine is tried before the domain, and the first non-null display
 				// name wins.
-				ContextType[] array = new ContextType[2] { ContextType.Machine, ContextType.Domain };
-				foreach (ContextType contextType in array)
+				foreach (ContextType contextType in new[] { ContextType.Machine, ContextType.Domain })
 				{
 					cancellationToken.ThrowIfCancellationRequested();
 					string? displayName = GetDisplayName(securityIdentifier, contextType);
@@ -99,7 +97,7 @@ public class WindowsUserFinder : IWindowsUserFinder
 	{
 		try
 		{
-			var ntAccount = (NTAccount) identityReference.Translate(typeof(NTAccount));
+			var ntAccount = identityReference.Translate(typeof(NTAccount));
 			return new WindowsUser(identityReference.ToString(), ntAccount.Value, GetDisplayNameAsync);
 		}
 		catch (IdentityNotMappedException)

@@ -55,14 +55,14 @@ public record ServerUser
     public IReadOnlySet<int> AdministratedBy { get; init; } = new HashSet<int>();
 
     /// <summary>
-    /// The password given here is the encrypted lock secret: a new local user is locked until it is
-    /// unlocked with that secret. This server keeps no role, login, e-mail, user data, screenshot or
+    /// The lock secret given here is encrypted: a new local user is locked until it is unlocked with
+    /// that secret. This server keeps no role, login, e-mail, user data, screenshot or
     /// archiving values for a user, so those arguments are not stored.
     /// </summary>
     public static ServerUser CreateNew(string userType, string userKey, string username, string? name, string? role = null,
         DateTime? lastLoginUtc = null, string? email = null, string? userData = null, long lastScreenshotUtc = 0,
-        string? archivingAgent = null, string? password = null) =>
-        new() { UserType = userType, UserKey = userKey, Username = username, DisplayName = name, LockSecret = password };
+        string? archivingAgent = null, string? lockSecret = null) =>
+        new() { UserType = userType, UserKey = userKey, Username = username, DisplayName = name, LockSecret = lockSecret };
 
     public ServerUser Archive() => this with { Archived = true };
 
