@@ -12,6 +12,6 @@ public class ScreenshotDocumentsResource
 	public DateTimeOffset ScreenshotTime { get; set; }
 	public long Sequence { get; set; }
 
-	public static ScreenshotDocumentsResource Create(string? OpenIdConnectUserId, string environmentId, DateTimeOffset screenshotTime, long sequence) =>
-		new ScreenshotDocumentsResource { OpenIdConnectUserId = OpenIdConnectUserId, EnvironmentId = environmentId, ScreenshotTime = screenshotTime, Sequence = sequence };
+	public static ScreenshotDocumentsResource Create(string? openIdConnectUserId, string environmentId, DateTimeOffset screenshotTime, long sequence) =>
+		new ScreenshotDocumentsResource { OpenIdConnectUserId = openIdConnectUserId, EnvironmentId = environmentId, ScreenshotTime = screenshotTime, Sequence = sequence };
 }

@@ -38,7 +38,7 @@ public class GetMailingSettingsRequestHandler : IRequestHandler<GetMailingSettin
 
         // The picker data comes from a separate provider and is the only awaited step;
         // cancellation is passed through to it.
-        var UserPickerModel = await _userPickerUsersAndTeamsProvider.Get(cancellationToken).ConfigureAwait(false);
+        var userPickerModel = await _userPickerUsersAndTeamsProvider.Get(cancellationToken).ConfigureAwait(false);
 
         // The settings are read from a single snapshot, so the mailing switch and the report list
         // come from the same moment.
@@ -46,6 +46,6 @@ public class GetMailingSettingsRequestHandler : IRequestHandler<GetMailingSettin
         return new(
             settings.MailingEnabled,
             settings.MailReports.Select(EmailReportWithStateModel.FromEmailReportWithState).ToArray(),
-            UserPickerModel);
+            userPickerModel);
     }
 }
