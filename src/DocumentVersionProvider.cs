@@ -57,8 +57,8 @@ internal class DocumentVersionProvider
 
 	private string CreateTaggedSignatureSalt(byte[] bytes)
 	{
-		using var signingKey = new HMACSHA256(System.Text.Encoding.UTF8.GetBytes(_signingKey));
-		var signature = signingKey.ComputeHash(bytes);
+		using var hmac = new HMACSHA256(System.Text.Encoding.UTF8.GetBytes(_signingKey));
+		var signature = hmac.ComputeHash(bytes);
 		// Result is Base64 of the day-number bytes, a dot, then Base64 of their HMAC-SHA256.
 		// BitConverter bytes follow the machine's byte order.
 		return Convert.ToBase64String(bytes) + "." + Convert.ToBase64String(signature);

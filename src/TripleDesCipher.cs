@@ -34,15 +34,15 @@ internal static class TripleDesCipher
     internal static string Decrypt(string value)
     {
         CheckProviders();
-        string resultKey;
+        string resultValue;
         using (var cryptoProvider = TripleDES.Create())
         using (var decryptor = cryptoProvider.CreateDecryptor(_keyProvider(), _ivProvider()))
         {
-            byte[] cKey = Convert.FromBase64String(value);
-            byte[] resultArray = decryptor.TransformFinalBlock(cKey, 0, cKey.Length);
-            resultKey = Encoding.UTF8.GetString(resultArray);
+            byte[] encryptedArray = Convert.FromBase64String(value);
+            byte[] resultArray = decryptor.TransformFinalBlock(encryptedArray, 0, encryptedArray.Length);
+            resultValue = Encoding.UTF8.GetString(resultArray);
         }
-        return resultKey;
+        return resultValue;
     }
 
     private static void CheckProviders()

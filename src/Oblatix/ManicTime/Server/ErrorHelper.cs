@@ -21,7 +21,7 @@ namespace Oblatix.ManicTime.Server
 
         public async Task<string> CreateTimelineErrorMessageAsync(Exception ex, string timelineKey, CancellationToken cancellationToken)
         {
-            var additional = await CreateTimelineAsync(timelineKey, cancellationToken).ConfigureAwait(false);
+            var additional = await GetTimelineDetailsAsync(timelineKey, cancellationToken).ConfigureAwait(false);
             if (additional == null)
             {
                 return $"Error on timeline {timelineKey}. {ex}";
@@ -29,7 +29,7 @@ namespace Oblatix.ManicTime.Server
             return $"Error on timeline {additional.Item1}, {additional.Item2}, {additional.Item3}, {additional.Item4}. {ex}";
         }
 
-        private async Task<Tuple<string, string, string, string>> CreateTimelineAsync(string timelineKey, CancellationToken cancellationToken)
+        private async Task<Tuple<string, string, string, string>> GetTimelineDetailsAsync(string timelineKey, CancellationToken cancellationToken)
         {
             try
             {
@@ -44,9 +44,9 @@ namespace Oblatix.ManicTime.Server
                         timeline.Schema.Type.Name);
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                ApplicationLog.WriteError(ex2);
+                ApplicationLog.WriteError(ex);
             }
             return null;
         }
