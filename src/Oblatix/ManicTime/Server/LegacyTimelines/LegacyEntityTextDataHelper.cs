@@ -35,9 +35,9 @@ public static class LegacyEntityTextDataHelper
         }
     }
 
-    public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relactedActivityId, string activityNotes, ExpandoObject other)
+    public static string GetTextDataFromActivity(string schemaName, string entityTypeName, int? relatedActivityId, string activityNotes, ExpandoObject other)
     {
-        return GetTextData(schemaName, entityTypeName, relactedActivityId, activityNotes, other);
+        return GetTextData(schemaName, entityTypeName, relatedActivityId, activityNotes, other);
     }
 
     public static string GetTextDataFromGroup(string schemaName, string entityTypeName, ExpandoObject other)

@@ -61,7 +61,7 @@ public static class LegacyEntityValueFactory
             .Append(new KeyValuePair<string, object>("groupId", groupId))
             .Append(new KeyValuePair<string, object>("groupListId", groupListId))
             .Append(new KeyValuePair<string, object>("isActive", activity.IsActive))
-            .Append((KeyValuePair<string, object>)interval.CreateFieldValue())
+            .Append(interval.CreateFieldValue())
             .ToArray());
     }
 }

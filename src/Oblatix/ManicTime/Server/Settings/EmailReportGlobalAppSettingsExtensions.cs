@@ -46,7 +46,7 @@ public static class EmailReportGlobalAppSettingsExtensions
         // report is dropped.
         var emailReportStateById = GlobalAppSettingsExtensions.GetEmailReportingStateReports(updater).ToDictionary(i=>i.Id);
         var emailStatesWithValidReport = emailReports.Select(a => emailReportStateById.GetValueOrDefault(a.Id)).WhereNotNull().ToArray();
-        updater.SetEmailReportingReports(emailReports.ToArray());
+        updater.SetEmailReportingReports(emailReports);
         updater.SetEmailReportingStateReports(emailStatesWithValidReport);
 
         // Yields the kept reports and logs each one it skips.

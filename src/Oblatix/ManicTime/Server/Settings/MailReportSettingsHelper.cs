@@ -39,9 +39,9 @@ public static class MailReportSettingsHelper
             OvertimeThreshold = report.OvertimeThreshold
         };
 
-        DateTime? GetLocalTime(Shared.Time.DateTimeSeconds? a)
+        DateTime? GetLocalTime(Shared.Time.DateTimeSeconds? utcTime)
         {
-            return a.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(a.Value, timeZone) : null;
+            return utcTime.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(utcTime.Value, timeZone) : null;
         }
     }
 

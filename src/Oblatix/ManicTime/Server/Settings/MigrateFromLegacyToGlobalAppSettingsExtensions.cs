@@ -81,7 +81,7 @@ public static class MigrateFromLegacyToGlobalAppSettingsExtensions {
 
         // The Custom SMTP provider id is stored as null. The port, SSL and credentials fields
         // carry the connection details instead.
-        var dtoWithServerMailingSettings = dynamicSettingsWithEmailSettings
+        var dynamicSettingsWithMailingSettings = dynamicSettingsWithEmailSettings
             .UpdateOrNull("email.smtpProviderId",
                 serverSettings.MailingSettings?.PredefinedSmtpProviderId == PredefinedSmtpProviderDic.Custom ? null : serverSettings.MailingSettings?.PredefinedSmtpProviderId, defaultSettings)
             .UpdateOrNull("email.port",
@@ -96,7 +96,7 @@ public static class MigrateFromLegacyToGlobalAppSettingsExtensions {
             .UpdateOrNull("passwordPolicy.minCharacterGroups", serverSettings.MinPasswordCharacterGroups, defaultSettings)
         .UpdateOrNull("general.minRepublishTime", serverSettings.MinRepublishTime, defaultSettings)
         .UpdateOrNull("deployment.file", ClientSettingsDto.FromXmlDeploymentFile(serverSettings.Setup), defaultSettings);
-        return dtoWithServerMailingSettings;
+        return dynamicSettingsWithMailingSettings;
 
         // Returns null unless blur is on. When it is, starts from the default "everyone" client
         // settings with blur enabled.

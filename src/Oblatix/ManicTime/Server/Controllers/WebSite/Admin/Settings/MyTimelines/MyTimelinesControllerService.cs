@@ -43,11 +43,10 @@ namespace Oblatix.ManicTime.Server.Controllers.WebSite.Admin.Settings.MyTimeline
 
             var sourceTimeline = await _timelineService.GetTimelineAsync(sourceTimelineKey, cancellationToken).ConfigureAwait(false);
             if (sourceTimeline == null) throw new NotFoundException($"Timeline {sourceTimelineKey} not found!");
-            Timeline serverTagTimeline;
 
             // The target is looked up by the source timeline's owner, so tags always go into the
             // owner's tag timeline, not the caller's.
-            serverTagTimeline = await _serverTagTimelineService.GetServerTagTimelineAsync(sourceTimeline.OwnerId, cancellationToken).ConfigureAwait(false);
+            var serverTagTimeline = await _serverTagTimelineService.GetServerTagTimelineAsync(sourceTimeline.OwnerId, cancellationToken).ConfigureAwait(false);
             if (serverTagTimeline == null) throw new OperationValidationException($"Server tag timeline for user {sourceTimeline.OwnerId} not found!");
             // Without this check the tag timeline would be merged into itself and then deleted.
             if (serverTagTimeline.TimelineKey == sourceTimeline.TimelineKey) throw new OperationValidationException($"Cannot merge same timeline!");
