@@ -233,7 +233,7 @@ public class ReportsEmailSender
     {
         // The stored last-scheduled time is the occurrence just handled, not utcNow, so the next
         // occurrence is computed from the schedule grid and does not drift with run time.
-        DateTimeSeconds lastScheduled = (DateTimeSeconds)reportPeriod.NextScheduledUtcTime;
+        DateTimeSeconds lastScheduled = reportPeriod.NextScheduledUtcTime;
         DateTimeSeconds lastSent      = utcNow;
 
         return reportPeriod.Period switch
@@ -274,7 +274,7 @@ public class ReportsEmailSender
         DayOfWeek                 firstDayOfWeek
     )
     {
-        var data = new List<ReportPeriod>();
+        var periods = new List<ReportPeriod>();
 
         if (rule.IsDailySelected)
         {
@@ -296,7 +296,7 @@ public class ReportsEmailSender
             // run.
             if (nextScheduled < utcNow)
             {
-                data.Add(new ReportPeriod(MailReportPeriod.Daily, nextScheduled));
+                periods.Add(new ReportPeriod(MailReportPeriod.Daily, nextScheduled));
             }
         }
 
@@ -321,7 +321,7 @@ public class ReportsEmailSender
 
             if (nextScheduled < utcNow)
             {
-                data.Add(new ReportPeriod(MailReportPeriod.Weekly, nextScheduled));
+                periods.Add(new ReportPeriod(MailReportPeriod.Weekly, nextScheduled));
             }
         }
 
@@ -342,7 +342,7 @@ public class ReportsEmailSender
 
             if (nextScheduled < utcNow)
             {
-                data.Add(new ReportPeriod(MailReportPeriod.Monthly, nextScheduled));
+                periods.Add(new ReportPeriod(MailReportPeriod.Monthly, nextScheduled));
             }
         }
 
@@ -363,10 +363,10 @@ public class ReportsEmailSender
 
             if (nextScheduled < utcNow)
             {
-                data.Add(new ReportPeriod(MailReportPeriod.Annual, nextScheduled));
+                periods.Add(new ReportPeriod(MailReportPeriod.Annual, nextScheduled));
             }
         }
 
-        return data.ToArray();
+        return periods.ToArray();
     }
 }

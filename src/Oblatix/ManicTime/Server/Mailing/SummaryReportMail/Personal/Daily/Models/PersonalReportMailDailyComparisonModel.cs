@@ -37,7 +37,7 @@ public record PersonalReportMailDailyComparisonModel(
         ITranslation translation
     )
     {
-        // Titles are translated up front so the mail template never looks up keys itself.
+        // The section titles are translated up front.
         var overtimeTitle = translation.Translate("summaryReportMail.overtime");
         var timeAtWorkTitle = translation.Translate("summaryReportMail.timeAtWork");
         var activeTimeTitle = translation.Translate("summaryReportMail.activeTime");

@@ -148,7 +148,7 @@ public class PersonalDailyMailReport
         TimeOnlyMinutes? endTime = dayInterval?.End;
 
         var productivityData = _productivityTimes.Where(time => time.Date == date).ToArray();
-        var sumProductivity = productivityData.Where(time => time.GroupId == ProductivityType.Productive).Sum(time => (int)time.TotalTime);
+        var sumProductivity = productivityData.Where(time => time.GroupId == ProductivityType.Productive).Sum(time => time.TotalTime);
         string? mostProductiveBetween;
         // With no productive time recorded for the date there is no peak hour to report, so the
         // phrase is left null.
