@@ -10,10 +10,10 @@ public static class AllowedLeaveOperations
     /// </summary>
     public static IReadOnlySet<LeaveOperation> Get(int currentUserId, int leaveUserId, LeaveApprovalStatus? leaveApprovalStatus, bool isCurrentUserAuthorizedForEditLeave, bool canSkipApproval, bool approvalRequired)
     {
-        return getCore(currentUserId, leaveUserId, leaveApprovalStatus, isCurrentUserAuthorizedForEditLeave, canSkipApproval, approvalRequired).ToHashSet();
+        return GetCore(currentUserId, leaveUserId, leaveApprovalStatus, isCurrentUserAuthorizedForEditLeave, canSkipApproval, approvalRequired).ToHashSet();
     }
 
-    private static IEnumerable<LeaveOperation> getCore(int currentUserId, int leaveUserId, LeaveApprovalStatus? leaveApprovalStatus, bool isCurrentUserAuthorizedForEditLeave, bool canSkipApproval, bool approvalRequired)
+    private static IEnumerable<LeaveOperation> GetCore(int currentUserId, int leaveUserId, LeaveApprovalStatus? leaveApprovalStatus, bool isCurrentUserAuthorizedForEditLeave, bool canSkipApproval, bool approvalRequired)
     {
         // Edit rights over one's own leave count only when approval may be skipped, so a user
         // cannot approve their own request.
